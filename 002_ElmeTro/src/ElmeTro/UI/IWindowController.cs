@@ -12,10 +12,14 @@ namespace ElmeTro.UI
     {
         None = 0,
         FullScreen = 1,
-        CloseButton = 2,
-        HelpButton = 4,
+        ShowCloseButton = 2,
+        ShowHelpButton = 4,
         MiscButton = 8,
         Controlling = 16,
+        Background = 32,
+        Border = 64,
+        Unclosable = 128,
+        NoLockBackground = 256,
 
 
     }

@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using ElmeTro.Utility;
+
+namespace ElmeTro.UI
+{
+    /// <summary>
+    /// A node of the screen tree. Position, Scale and Rotation are local to the parent; Update
+    /// turns them into the sprite's screen transform. Move, Rotate and ScaleTo run linearly over
+    /// game time and call their callback once at the end.
+    /// </summary>
+    public class WindowObject
+    {
+        private WindowObject m_parent;
+        private readonly SpriteBase m_sprite;
+        private readonly List<WindowObject> m_children = new List<WindowObject>();
+
+        private Vector2 m_position;
+        private float m_scale;
+        private float m_rotation;
+        private bool m_visible;
+
+        private Tween m_move;
+        private Tween m_rotate;
+        private Tween m_scaleTo;
+
+        public WindowObject(WindowObject parent, SpriteBase sprite)
+        {
+            m_parent = parent;
+            m_sprite = sprite;
+            m_position = sprite.Position;
+            m_scale = 1f;
+            m_visible = true;
+        }
+
+        public WindowObject Parent
+        {
+            get { return m_parent; }
+        }
+
+        public SpriteBase Sprite
+        {
+            get { return m_sprite; }
+        }
+
+        public List<WindowObject> Children
+        {
+            get { return m_children; }
+        }
+
+        public Vector2 Position
+        {
+            get { return m_position; }
+            set { m_position = value; }
+        }
+
+        public float Scale
+        {
+            get { return m_scale; }
+            set { m_scale = value; }
+        }
+
+        public float Rotation
+        {
+            get { return m_rotation; }
+            set { m_rotation = value; }
+        }
+
+        public bool Visible
+        {
+            get { return m_visible; }
+            set { m_visible = value; }
+        }
+
+        /// <summary>
+        /// The screen point of Position: the parent's screen position plus the local position,
+        /// scaled and turned by the parent's screen scale and rotation.
+        /// </summary>
+        public Vector2 ActualPosition
+        {
+            get
+            {
+                if (m_parent == null)
+                {
+                    return m_position;
+                }
+                float scale = m_parent.ActualScale;
+                double angle = m_parent.ActualRotation * Math.PI / 180.0;
+                float cos = (float)Math.Cos(angle);
+                float sin = (float)Math.Sin(angle);
+                Vector2 local = m_position * scale;
+                return m_parent.ActualPosition + new Vector2(local.X * cos - local.Y * sin, local.X * sin + local.Y * cos);
+            }
+        }
+
+        public float ActualScale
+        {
+            get { return m_parent == null ? m_scale : m_parent.ActualScale * m_scale; }
+        }
+
+        public float ActualRotation
+        {
+            get { return m_parent == null ? m_rotation : m_parent.ActualRotation + m_rotation; }
+        }
+
+        /// <summary>
+        /// Adds a child on top of the others; a child already there moves to the top.
+        /// </summary>
+        public virtual void AddChild(WindowObject child)
+        {
+            m_children.Remove(child);
+            m_children.Add(child);
+            child.m_parent = this;
+        }
+
+        /// <summary>
+        /// Takes this object out of its parent.
+        /// </summary>
+        public virtual void Remove()
+        {
+            if (m_parent != null)
+            {
+                m_parent.m_children.Remove(this);
+            }
+        }
+
+        public void Move(Vector2 target, int time, Action done = null)
+        {
+            m_move = new Tween(new[] { m_position.X, m_position.Y }, new[] { target.X, target.Y }, time, done);
+            if (time <= 0)
+            {
+                m_position = target;
+                m_move = null;
+                if (done != null)
+                {
+                    done();
+                }
+            }
+        }
+
+        public void Rotate(float angle, int time, Action done = null)
+        {
+            m_rotate = new Tween(new[] { m_rotation }, new[] { angle }, time, done);
+            if (time <= 0)
+            {
+                m_rotation = angle;
+                m_rotate = null;
+                if (done != null)
+                {
+                    done();
+                }
+            }
+        }
+
+        public void ScaleTo(float scale, int time, Action done = null)
+        {
+            m_scaleTo = new Tween(new[] { m_scale }, new[] { scale }, time, done);
+            if (time <= 0)
+            {
+                m_scale = scale;
+                m_scaleTo = null;
+                if (done != null)
+                {
+                    done();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Advances the running tweens, pushes the screen transform into the sprite, visible or
+        /// not, and updates the sprite and the children. Returns whether anything changed.
+        /// </summary>
+        public virtual bool Update()
+        {
+            bool changed = m_move != null || m_rotate != null || m_scaleTo != null;
+            Tween move = m_move, rotate = m_rotate, scale = m_scaleTo;
+            if (move != null)
+            {
+                float[] v = move.Value;
+                m_position = new Vector2(v[0], v[1]);
+            }
+            if (rotate != null)
+            {
+                m_rotation = rotate.Value[0];
+            }
+            if (scale != null)
+            {
+                m_scale = scale.Value[0];
+            }
+
+            m_sprite.Position = ActualPosition;
+            m_sprite.Scale = ActualScale;
+            m_sprite.Rotation = ActualRotation;
+            changed |= m_sprite.IsChanged;
+            m_sprite.Update();
+
+            foreach (WindowObject child in m_children.ToArray())
+            {
+                changed |= child.Update();
+            }
+
+            // Callbacks run last, so one that starts a new tween or removes this object sees a
+            // finished state.
+            if (move != null && move.Finished && m_move == move)
+            {
+                m_move = null;
+                move.Complete();
+            }
+            if (rotate != null && rotate.Finished && m_rotate == rotate)
+            {
+                m_rotate = null;
+                rotate.Complete();
+            }
+            if (scale != null && scale.Finished && m_scaleTo == scale)
+            {
+                m_scaleTo = null;
+                scale.Complete();
+            }
+            return changed;
+        }
+
+        /// <summary>
+        /// Draws the sprite, then the children, when visible.
+        /// </summary>
+        public virtual void Draw(object canvas)
+        {
+            if (!m_visible)
+            {
+                return;
+            }
+            m_sprite.Draw(canvas);
+            foreach (WindowObject child in m_children.ToArray())
+            {
+                child.Draw(canvas);
+            }
+        }
+
+        /// <summary>
+        /// Offers the touch to the children from the top down: the first that is visible, hit and
+        /// takes it ends the search.
+        /// </summary>
+        public virtual bool Touch(float x, float y, bool press, bool unpress, int pointer)
+        {
+            WindowObject[] children = m_children.ToArray();
+            for (int i = children.Length - 1; i >= 0; i--)
+            {
+                WindowObject child = children[i];
+                if (child.Visible && child.Sprite.HitTest(x, y) && child.Touch(x, y, press, unpress, pointer))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A linear change of some values over game time.
+        /// </summary>
+        private class Tween
+        {
+            private readonly float[] m_from;
+            private readonly float[] m_to;
+            private readonly long m_start;
+            private readonly int m_time;
+            private readonly Action m_done;
+
+            public Tween(float[] from, float[] to, int time, Action done)
+            {
+                m_from = from;
+                m_to = to;
+                m_start = GameTime.Now;
+                m_time = time;
+                m_done = done;
+            }
+
+            public bool Finished
+            {
+                get { return GameTime.Now - m_start >= m_time; }
+            }
+
+            public float[] Value
+            {
+                get
+                {
+                    float t = m_time <= 0 ? 1f : Math.Min(1f, (GameTime.Now - m_start) / (float)m_time);
+                    float[] result = new float[m_from.Length];
+                    for (int i = 0; i < result.Length; i++)
+                    {
+                        result[i] = m_from[i] + (m_to[i] - m_from[i]) * t;
+                    }
+                    return result;
+                }
+            }
+
+            public void Complete()
+            {
+                if (m_done != null)
+                {
+                    m_done();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+
+namespace ElmeTro.Utility
+{
+    /// <summary>
+    /// A point or size in two dimensions. The fields are public so callers can change one axis in
+    /// place (v.X += 10).
+    /// </summary>
+    public struct Vector2
+    {
+        public float X;
+        public float Y;
+
+        public Vector2(float x, float y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public float Length
+        {
+            get { return (float)Math.Sqrt(X * X + Y * Y); }
+        }
+
+        public float Distance(Vector2 other)
+        {
+            return (this - other).Length;
+        }
+
+        /// <summary>
+        /// The mean of the distances along both axes: (|dx| + |dy|) / 2.
+        /// </summary>
+        public float DistanceAvr(Vector2 other)
+        {
+            return (Math.Abs(X - other.X) + Math.Abs(Y - other.Y)) / 2f;
+        }
+
+        public static Vector2 operator +(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.X + b.X, a.Y + b.Y);
+        }
+
+        public static Vector2 operator -(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.X - b.X, a.Y - b.Y);
+        }
+
+        public static Vector2 operator -(Vector2 a)
+        {
+            return new Vector2(-a.X, -a.Y);
+        }
+
+        /// <summary>
+        /// Component-wise product, used to turn a fraction of a size into units.
+        /// </summary>
+        public static Vector2 operator *(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.X * b.X, a.Y * b.Y);
+        }
+
+        public static Vector2 operator *(Vector2 a, float f)
+        {
+            return new Vector2(a.X * f, a.Y * f);
+        }
+
+        public static Vector2 operator *(float f, Vector2 a)
+        {
+            return new Vector2(a.X * f, a.Y * f);
+        }
+
+        public static Vector2 operator /(Vector2 a, float f)
+        {
+            return new Vector2(a.X / f, a.Y / f);
+        }
+
+        public override string ToString()
+        {
+            return "(" + X + ", " + Y + ")";
+        }
+    }
+}
