@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Threading;
+using DORRATRO.BusinessLogic;
+using ElmeTro.UI;
+using ElmeTro.Utility;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DORRATRO.Tests
+{
+    /// <summary>
+    /// The engine rules the game rests on, through the real engine classes and the game's own
+    /// DummySprite.
+    /// </summary>
+    public class EngineTests
+    {
+        private class Controller : IWindowController
+        {
+            private readonly WindowObjectArray m_windows = new WindowObjectArray(4);
+            public int ScreenWidth { get { return 1280; } }
+            public int ScreenHeight { get { return 720; } }
+            public float ScreenScale { get { return 1f; } }
+            public float ButtonScale { get { return 1f; } }
+            public bool IsSmallScreen { get { return false; } }
+            public int TopPadding { get; set; }
+            public int BottomPadding { get; set; }
+            public WindowObjectArray Windows { get { return m_windows; } }
+        }
+
+        private static SpriteBase Box(float x, float y, float w, float h)
+        {
+            return new DummyObject.DummySprite(new Vector2(x, y), new Vector2(w, h));
+        }
+
+        private class Recorder : WindowObject
+        {
+            public int Touches;
+            public bool Takes = true;
+            public Recorder(WindowObject parent, SpriteBase sprite) : base(parent, sprite) { }
+            public override bool Touch(float x, float y, bool press, bool unpress, int pointer)
+            {
+                Touches++;
+                return Takes;
+            }
+        }
+
+        private static void Wait(int ms)
+        {
+            Thread.Sleep(ms);
+            GameTime.UpdateNow();
+        }
+
+        [Fact]
+        public void TouchGoesToTheTopVisibleHitChildAndNothingWhileNotControlling()
+        {
+            Window window = new Window(new Controller(), Box(0, 0, 500, 500));
+            Recorder below = new Recorder(window, Box(0, 0, 100, 100));
+            Recorder above = new Recorder(window, Box(50, 50, 100, 100));
+            Recorder hidden = new Recorder(window, Box(0, 0, 500, 500)) { Visible = false };
+            window.AddChild(below);
+            window.AddChild(above);
+            window.AddChild(hidden);
+            window.Update();
+
+            Assert.True(window.Touch(60, 60, true, false, 0));
+            Assert.Equal(1, above.Touches);
+            Assert.Equal(0, below.Touches);
+            Assert.Equal(0, hidden.Touches);
+
+            // A hit child that refuses passes the touch on to the one beneath.
+            above.Takes = false;
+            Assert.True(window.Touch(60, 60, true, false, 0));
+            Assert.Equal(1, below.Touches);
+
+            // Missing every child is not taken; re-adding moves a child on top.
+            Assert.False(window.Touch(300, 300, true, false, 0));
+            above.Takes = true;
+            window.AddChild(below);
+            window.Touch(60, 60, true, false, 0);
+            Assert.Equal(2, below.Touches);
+            Assert.Equal(2, above.Touches);
+
+            window.Controlling = false;
+            Assert.True(window.Touch(60, 60, true, false, 0));
+            Assert.Equal(2, below.Touches);
+        }
+
+        [Fact]
+        public void TweensReachTheirTargetAndCallBackOnce()
+        {
+            GameTime.UpdateNow();
+            WindowObject item = new WindowObject(null, Box(0, 0, 10, 10));
+            int moved = 0, turned = 0, scaled = 0;
+            item.Move(new Vector2(100, 50), 100, () => moved++);
+            item.Rotate(90, 100, () => turned++);
+            item.ScaleTo(2, 100, () => scaled++);
+            Wait(50);
+            item.Update();
+            Assert.InRange(item.Position.X, 1, 99);
+            Assert.Equal(0, moved);
+            Wait(80);
+            item.Update();
+            item.Update();
+            Assert.Equal(100, item.Position.X);
+            Assert.Equal(50, item.Position.Y);
+            Assert.Equal(90, item.Rotation);
+            Assert.Equal(2, item.Scale);
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { moved, turned, scaled });
+
+            // A zero time acts at once.
+            item.Move(new Vector2(7, 8), 0, () => moved++);
+            Assert.Equal(7, item.Position.X);
+            Assert.Equal(2, moved);
+        }
+
+        [Fact]
+        public void ChildScreenTransformFollowsAScaledMovedParent()
+        {
+            Window window = new Window(new Controller(), Box(100, 200, 1000, 1000));
+            window.Scale = 0.5f;
+            WindowObject child = new WindowObject(window, Box(40, 60, 20, 20));
+            child.Scale = 2f;
+            window.AddChild(child);
+            window.Update();
+            Assert.Equal(120, child.Sprite.Position.X);
+            Assert.Equal(230, child.Sprite.Position.Y);
+            Assert.Equal(1f, child.Sprite.Scale);
+            Assert.True(child.Sprite.HitTest(125, 235));
+            Assert.False(child.Sprite.HitTest(145, 235));
+
+            window.Rotation = 90;
+            window.Update();
+            Assert.Equal(70, child.Sprite.Position.X, 3);
+            Assert.Equal(220, child.Sprite.Position.Y, 3);
+            Assert.Equal(90, child.Sprite.Rotation);
+        }
+
+        [Fact]
+        public void WindowsReAddedMoveOnTopAndRemoveLeavesTheList()
+        {
+            Controller controller = new Controller();
+            Window first = new Window(controller, Box(0, 0, 1, 1));
+            Window second = new Window(controller, Box(0, 0, 1, 1));
+            controller.Windows.Add(first);
+            controller.Windows.Add(second);
+            controller.Windows.Add(first);
+            Assert.Equal(2, controller.Windows.Count);
+            Assert.Same(first, controller.Windows[1]);
+            first.Remove();
+            Assert.Equal(1, controller.Windows.Count);
+            Assert.Same(second, controller.Windows[0]);
+            Assert.True(new Window(controller, Box(0, 0, 1, 1), WindowFlags.ShowCloseButton).Modal);
+            Assert.False(new Window(controller, Box(0, 0, 1, 1), WindowFlags.Background).Modal);
+        }
+
+        [Fact]
+        public void SimpleActionExpiresAfterItsDelay()
+        {
+            GameTime.UpdateNow();
+            SimpleAction action = new SimpleAction(() => { }, 60);
+            Assert.False(action.IsExpired());
+            Wait(80);
+            Assert.True(action.IsExpired());
+        }
+
+        [Fact]
+        public void PlayerVersionCountsEveryDataChange()
+        {
+            PlayerBase player = new PlayerBase();
+            player.Data["a"] = true;
+            player.Data["a"] = false;
+            player.Data.Remove("a");
+            player.Data.Remove("missing");
+            Assert.Equal(3, player.Version);
+        }
+
+        private static byte[] Wave(short format, short channels, int rate, short blockAlign, short bits, byte[] data)
+        {
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
+            writer.Write("RIFF".ToCharArray());
+            writer.Write(36 + 8 + data.Length);
+            writer.Write("WAVEfmt ".ToCharArray());
+            writer.Write(16);
+            writer.Write(format);
+            writer.Write(channels);
+            writer.Write(rate);
+            writer.Write(rate * blockAlign);
+            writer.Write(blockAlign);
+            writer.Write(bits);
+            writer.Write("LIST".ToCharArray());
+            writer.Write(4);
+            writer.Write("INFO".ToCharArray());
+            writer.Write("data".ToCharArray());
+            writer.Write(data.Length);
+            writer.Write(data);
+            return stream.ToArray();
+        }
+
+        [Fact]
+        public void LoadWaveReadsPcmAndDecodesMsAdpcm()
+        {
+            int channels, bits, rate, format;
+            byte[] pcm = { 1, 2, 3, 4 };
+            byte[] read = GameSound.LoadWave(new MemoryStream(Wave(1, 1, 22050, 2, 16, pcm)), out channels, out bits, out rate, out format);
+            Assert.Equal(pcm, read);
+            Assert.Equal(new[] { 1, 16, 22050, 1 }, new[] { channels, bits, rate, format });
+
+            // One mono block: predictor 0, delta 16, samples 100 then 200, one byte of nibbles
+            // 1 and 0xF (-1). Predictor 0 keeps the last sample: 200 + 16 = 216, then the delta
+            // falls to its floor 16: 216 - 16 = 200.
+            byte[] adpcm = { 0, 16, 0, 200, 0, 100, 0, 0x1F };
+            read = GameSound.LoadWave(new MemoryStream(Wave(2, 1, 22050, 8, 4, adpcm)), out channels, out bits, out rate, out format);
+            short[] samples = new short[read.Length / 2];
+            Buffer.BlockCopy(read, 0, samples, 0, read.Length);
+            Assert.Equal(new short[] { 100, 200, 216, 200 }, samples);
+        }
+
+        [Fact]
+        public void LoadWaveRefusesAFileWithoutData()
+        {
+            int channels, bits, rate, format;
+            Assert.Throws<NotSupportedException>(() => GameSound.LoadWave(new MemoryStream(Wave(1, 1, 22050, 2, 16, new byte[0])), out channels, out bits, out rate, out format));
+        }
+    }
+}
