@@ -248,6 +248,27 @@ namespace DORRATRO.BusinessLogic
 
         #region handlers
 
+        void HandlePlayPress(ButtonObject t)
+        {
+            ShowScene(this);
+            // The menu, now above the scene, fades out with input off and then leaves.
+            Controlling = false;
+            FadeChildren(this);
+            ((GameController)Controller).AddAction(new SimpleAction(Remove, FadeDuration));
+        }
+
+        /// <summary>
+        /// Fades every sprite below the given object, so the decorations' ropes fade too.
+        /// </summary>
+        private static void FadeChildren(WindowObject parent)
+        {
+            foreach (WindowObject child in parent.Children)
+            {
+                child.Sprite.Fade(FadeDuration);
+                FadeChildren(child);
+            }
+        }
+
         void HandleResetPress(ButtonObject t)
         {
             ((GameController)Controller).AddAction(new SimpleAction(() =>

@@ -260,6 +260,75 @@ namespace DORRATRO.BusinessLogic
       return false;
     }
 
+    /// <summary>
+    /// Starts, once each, what the saved progress asks for. The flags live in Data, so a reloaded
+    /// scene picks up any step that was not shown yet.
+    /// </summary>
+    public override bool Update()
+    {
+      GameController controller = (GameController)Controller;
+      if (!m_entered)
+      {
+        m_entered = true;
+        // A game already begun goes straight on: UI in, music on.
+        if (m_player.Data.ContainsKey("initial"))
+          ResumeGame();
+      }
+
+      if (!m_player.Data.ContainsKey("initial"))
+      {
+        m_player.Data["initial"] = true;
+        controller.HideUI(300);
+        BaseComics comics = new BaseComics(controller, m_player, "comix", s_comicTextPosition, "comix_text_1", "comix_text_2", "comix_text_3");
+        comics.OnClose += ResumeGame;
+        controller.Windows.Add(comics);
+      }
+
+      if (m_player.Data.ContainsKey("lever_win") && !m_player.Data.ContainsKey("painting_shown"))
+      {
+        m_player.Data["painting_shown"] = true;
+        // The constructor shows lever_1 (m_leverUp) once the painting is shown.
+        m_leverUp.Visible = true;
+        m_leverDown.Visible = false;
+        ShowPainting();
+      }
+
+      if (m_player.Data.ContainsKey("scarecrow_win") && !m_player.Data.ContainsKey("medallion_shown"))
+      {
+        m_player.Data["medallion_shown"] = true;
+        ShowMedallion();
+      }
+
+      if (m_player.Data.ContainsKey("tv_win") && !m_player.Data.ContainsKey("cage_open"))
+      {
+        OpenCage();
+      }
+
+      if (m_player.Data.ContainsKey("suitcase_win") && !m_player.Data.ContainsKey("suitcase_open"))
+      {
+        m_player.Data["suitcase_open"] = true;
+        m_suitcaseGame.Remove();
+        m_suitcaseGame = AddMiniGame<Final>(new Vector2(922, 807), new Vector2(205, 75));
+      }
+
+      // "game_over" stays until ClearPlayer, so m_gameOver keeps the final comic to one.
+      if (m_player.Data.ContainsKey("game_over") && !m_gameOver)
+      {
+        m_gameOver = true;
+        controller.HideUI(300);
+        BaseComics comics = new BaseComics(controller, m_player, "comix_final", s_comicTextPosition, "comix_final_text_1", "comix_final_text_2");
+        comics.OnClose += () =>
+        {
+          ClearPlayer();
+          // With no window left the controller brings the main menu back.
+          Remove();
+        };
+        controller.Windows.Add(comics);
+      }
+
+      return base.Update();
+    }
+
     void ShowPainting()
     {
       // 1000 is the move duration, and the target matches the shown position used in the
@@ -275,6 +344,12 @@ namespace DORRATRO.BusinessLogic
     }
 
     static bool s_registered;
+    /// <summary>
+    /// Comic captions sit in a band along the bottom of the 2048 wide comic page.
+    /// </summary>
+    static readonly Vector2 s_comicTextPosition = new Vector2(441, 1286);
+    bool m_entered;
+    bool m_gameOver;
     WindowObject m_cage;
     WindowObject m_cageEmpty;
     WindowObject m_cageMagnet;

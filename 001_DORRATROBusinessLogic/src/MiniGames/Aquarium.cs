@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DummyObject;
+using static DORRATRO.BusinessLogic.DummyObject;
 using ElmeTro.UI;
 using ElmeTro.Utility;
 
@@ -49,7 +49,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			/// from the fish origin.
 			/// </summary>
 			public FishObject(IWindowController controller, Vector2 position, string spriteName, int split, int step, int colorTint, float impulse)
-				: base(controller, ((Game.Controllers.GameController)controller).CreateSprite(spriteName, position))
+				: base(controller, ((GameController)controller).CreateSprite(spriteName, position))
 			{
 				m_impulse = impulse;
 
@@ -57,7 +57,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				Sprite.ColorTint(colorTint);
 				for (var i = 0; i < split; i++)
 				{
-					var window = new WindowObject(this, ((Game.Controllers.GameController)controller).CreateSprite(spriteName, loc));
+					var window = new WindowObject(this, ((GameController)controller).CreateSprite(spriteName, loc));
 					window.Visible = false;
 					window.Sprite.ColorTint(colorTint);
 					window.Sprite.SetIdleAnimation(AnimationFlags.NoLoop);
@@ -108,7 +108,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			private readonly WindowObject m_magnet;
 
 			public RopeObject(IWindowController controller, Vector2 position, string spriteName, int step, int maxLength, WindowObject magnet)
-				: base(controller, ((Game.Controllers.GameController)controller).CreateSprite(spriteName, position))
+				: base(controller, ((GameController)controller).CreateSprite(spriteName, position))
 			{
 				m_magnet = magnet;
 				var loc = new Vector2(0, step);
@@ -121,7 +121,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				cnt--;
 				for (var i = 0; i < cnt; i++)
 				{
-					var window = new WindowObject(this, ((Game.Controllers.GameController)controller).CreateSprite(spriteName, loc));
+					var window = new WindowObject(this, ((GameController)controller).CreateSprite(spriteName, loc));
 					window.Visible = false;
 					AddChild(window);
 					loc.Y += step;
@@ -210,7 +210,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
 		private long m_fishDelay;
 
-		public Aquarium(Game.Controllers.GameController controller, PlayerBase player, Vector2 startPosition)
+		public Aquarium(GameController controller, PlayerBase player, Vector2 startPosition)
 			: base(controller, controller.CreateSprite("aquarium_back", startPosition), player)
 		{
 			Visible = false;
@@ -365,7 +365,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				// When four or more fish are already in front, layer 0 becomes possible too;
 				// otherwise only layers 1 and 2 are picked.
 				var layer = Utils.GetRandomInt(m_activeFishes >= 4 ? 0 : 1, m_layers.Length);
-				((Game.Controllers.GameController)Controller).AddAction(new SimpleAction(() =>
+				((GameController)Controller).AddAction(new SimpleAction(() =>
 					{
 						// Front layers get a higher minimum duration, so they move more slowly:
 						// layer 2 takes 13000-15000 ms.
@@ -595,7 +595,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
 		private void CreateBubbles(Vector2 pos)
 		{
-			var bub = new BubbleObject(this, ((Game.Controllers.GameController)Controller).CreateSprite("aquarium_bubbles", pos), 2 * 1000, -1);
+			var bub = new BubbleObject(this, ((GameController)Controller).CreateSprite("aquarium_bubbles", pos), 2 * 1000, -1);
 			AddChild(bub);
 		}
 

@@ -166,7 +166,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
         }
         else
         {
-          m_drag.Sprite.ColorTint(0xffffffff);
+          m_drag.Sprite.ColorTint(unchecked((int)0xffffffff));
         }
         return true;
       }

@@ -1,7 +1,6 @@
 using System;
 using ElmeTro.UI;
 using ElmeTro.Utility;
-using DORRATRO.BusinessLogic.Text.Assets;
 
 namespace DORRATRO.BusinessLogic.MiniGames
 {

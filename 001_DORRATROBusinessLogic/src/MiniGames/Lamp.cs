@@ -1,4 +1,4 @@
-using DummyObject;
+using static DORRATRO.BusinessLogic.DummyObject;
 using ElmeTro.UI;
 using ElmeTro.Utility;
 
@@ -15,7 +15,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		/// When lamp_win is set m_razor is null; Touch returns early on lamp_win, so the razor code
 		/// below is not reached in that case.
 		/// </summary>
-		public Lamp(Game.Controllers.GameController controller, PlayerBase player, Vector2 startPosition)
+		public Lamp(GameController controller, PlayerBase player, Vector2 startPosition)
 			: base(controller, controller.CreateSprite("lamp_back", startPosition), player)
 		{
 			m_lampLight1 = new WindowObject(this, controller.CreateSprite("lamp_back_light_1", new Vector2(38, 485)));
@@ -100,7 +100,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			m_lampLight2.Sprite.FadeIn(1000);
 			m_razor.Sprite.FadeIn(800);
 			GameSound.PlaySound("set");
-			((Game.Controllers.GameController)Controller).AddAction(new SimpleAction(LampLit, 1000));
+			((GameController)Controller).AddAction(new SimpleAction(LampLit, 1000));
 		}
 
 		private void LampLit()

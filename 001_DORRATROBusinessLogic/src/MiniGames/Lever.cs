@@ -134,5 +134,16 @@ namespace DORRATRO.BusinessLogic.MiniGames
             Player.RemoveItem("item_safetyfuse");
             GameSound.PlaySound("set");
         }
+
+        /// <summary>
+        /// The fused lever is pulled down; "lever_win" lets the scene lower the painting.
+        /// </summary>
+        private void CompleteGame()
+        {
+            Player.Data["lever_win"] = true;
+            m_leverUp.Visible = false;
+            m_leverDown.Visible = true;
+            GameSound.PlaySound("lever");
+        }
     }
 }

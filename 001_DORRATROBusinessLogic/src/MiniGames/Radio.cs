@@ -297,7 +297,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
                 this.m_tracks[i].Visible = true;
 
             this.Controlling = false;
-            this.Controller.AddAction(new SimpleAction(this.OpenGame, 1100));
+            ((GameController)this.Controller).AddAction(new SimpleAction(this.OpenGame, 1100));
         }
 
         private void OpenGame() {
@@ -310,7 +310,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
             this.m_videoTape.Sprite.FadeIn(AppearDuration);
             GameSound.PlaySound("open_box_01");
 
-            this.Controller.AddAction(new SimpleAction(this.GameOpened, 500));
+            ((GameController)this.Controller).AddAction(new SimpleAction(this.GameOpened, 500));
         }
 
         private void GameOpened() {

@@ -1,6 +1,5 @@
 using ElmeTro.UI;
 using ElmeTro.Utility;
-using DORRATRO.BusinessLogic.Text.Assets;
 
 namespace DORRATRO.BusinessLogic.MiniGames
 {

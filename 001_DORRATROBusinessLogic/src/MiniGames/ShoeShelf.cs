@@ -164,7 +164,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
                 // so the two agree.
                 int index = opened[i];
                 int index2 = reverse.IndexOf(i);
-                this.m_shoes[index] = new ShoeObject(this, this.Controller.CreateSprite("shoe_" + (i + 1), s_positions[index]), i, index2, index, s_weights[i]);
+                this.m_shoes[index] = new ShoeObject(this, ((GameController)this.Controller).CreateSprite("shoe_" + (i + 1), s_positions[index]), i, index2, index, s_weights[i]);
                 this.m_shoes[index].Sprite.PivotShift = new Vector2(0.52f, 0.66f);
 
                 this.AddChild(this.m_shoes[index]);

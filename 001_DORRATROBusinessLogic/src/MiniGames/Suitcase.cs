@@ -14,7 +14,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		/// With the suitcase already won, only the open lock is added and the keyed parts are never
 		/// created.
 		/// </summary>
-		public Suitcase(Game.Controllers.GameController controller, PlayerBase player, Vector2 startPosition)
+		public Suitcase(GameController controller, PlayerBase player, Vector2 startPosition)
 			: base(controller, controller.CreateSprite("lock_suitcase_back", startPosition), player)
 		{
 			m_lockOpen = new WindowObject(this, controller.CreateSprite("suitcase_unlock", new Vector2(517, 22)));
@@ -62,7 +62,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			Player.RemoveItem("item_key");
 			m_keyMoving.Visible = true;
 			GameSound.PlaySound("set");
-			((Game.Controllers.GameController)Controller).AddAction(new SimpleAction(MoveKey, AppearDuration));
+			((GameController)Controller).AddAction(new SimpleAction(MoveKey, AppearDuration));
 		}
 
 		private void MoveKey()
@@ -74,17 +74,29 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		{
 			// The moving key fades while the turning-key sprite takes its place.
 			m_keyMoving.Sprite.Fade(100);
-			m_keyAnim = new WindowObject(this, ((Game.Controllers.GameController)Controller).CreateSprite("suitcase_key", new Vector2(-51, 622)));
+			m_keyAnim = new WindowObject(this, ((GameController)Controller).CreateSprite("suitcase_key", new Vector2(-51, 622)));
 			AddChild(m_keyAnim);
 			GameSound.PlaySound("open_suitcase");
-			((Game.Controllers.GameController)Controller).AddAction(new SimpleAction(OpenLock, 500));
+			((GameController)Controller).AddAction(new SimpleAction(OpenLock, 500));
 		}
 
 		private void OpenLock()
 		{
 			m_keyAnim.Sprite.Pause();
-			((Game.Controllers.GameController)Controller).AddAction(new SimpleAction(CompleteGame, AppearDuration));
+			((GameController)Controller).AddAction(new SimpleAction(CompleteGame, AppearDuration));
 
+		}
+
+		/// <summary>
+		/// The lock shows open, as a reopened won suitcase does, and input comes back on.
+		/// </summary>
+		private void CompleteGame()
+		{
+			Player.Data["suitcase_win"] = true;
+			m_keyAnim.Visible = false;
+			m_lockClosed.Visible = false;
+			m_lockOpen.Visible = true;
+			Controlling = true;
 		}
 	}
 }

@@ -324,25 +324,25 @@ namespace DORRATRO.BusinessLogic.MiniGames
             Player.Data["watchmaker_unlocked"] = true;
             Player.RemoveItem("item_razor");
             m_razor.Visible = true;
-            Controller.AddAction(new SimpleAction(DoUnlockPuzzle, 750));
+            ((GameController)Controller).AddAction(new SimpleAction(DoUnlockPuzzle, 750));
         }
         void DoUnlockPuzzle()
         {
             // The razor slides down; when it arrives, RemoveScotch freezes the cut animation and
             // begins the fade.
             m_razor.Move(new Vector2(897, 605), 550, RemoveScotch);
-            Controller.AddAction(new SimpleAction(ShowCut, 125));
+            ((GameController)Controller).AddAction(new SimpleAction(ShowCut, 125));
             GameSound.PlaySound("razor_01");
         }
         void ShowCut()
         {
-            m_scotchCut = new WindowObject(this, Controller.CreateSprite("watchmaker_cut",new Vector2(955,457)));
+            m_scotchCut = new WindowObject(this, ((GameController)Controller).CreateSprite("watchmaker_cut",new Vector2(955,457)));
             AddChild(m_scotchCut);
         }
         void RemoveScotch()
         {
             m_scotchCut.Sprite.Pause();
-            Controller.AddAction(new SimpleAction(DoRemoveScotch, 500));
+            ((GameController)Controller).AddAction(new SimpleAction(DoRemoveScotch, 500));
         }
         void DoRemoveScotch()
         {
@@ -367,7 +367,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
             m_painting.Sprite.FadeIn(500);
             // Re-adding puts the painting on top of the tiles.
             AddChild(m_painting);
-            Controller.AddAction(new SimpleAction(ResumeCompleted, 500));
+            ((GameController)Controller).AddAction(new SimpleAction(ResumeCompleted, 500));
         }
         void ResumeCompleted()
         {

@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using DORRATRO.BusinessLogic;
+using ElmeTro.UI;
+using ElmeTro.Utility;
+using GameWindow = OpenTK.GameWindow;
+using OpenTK.Graphics;
+using Xunit;
+
+namespace DORRATRO.Tests
+{
+    /// <summary>
+    /// The real program in one real window for the whole run: each Game starts the program anew on
+    /// it, as Program does, and plays it with touches, keys and frames in real time.
+    /// </summary>
+    public class Game
+    {
+        private static GameWindow s_window;
+
+        public readonly DesktopController Controller;
+
+        /// <summary>
+        /// Starts the program; unless keepSave, from no saved progress.
+        /// </summary>
+        public Game(bool keepSave = false)
+        {
+            string save = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "DORRATRO"), "settings.bin");
+            if (!keepSave && File.Exists(save))
+            {
+                File.Delete(save);
+            }
+            if (s_window == null)
+            {
+                s_window = new GameWindow(1280, 720, GraphicsMode.Default, "DORRATRO");
+                s_window.Visible = true;
+            }
+            Controller = Program.Start(s_window);
+            Frames(100);
+        }
+
+        public PlayerBase Player
+        {
+            get { return Controller.Player; }
+        }
+
+        public bool WindowExists
+        {
+            get { return s_window.Exists; }
+        }
+
+        /// <summary>
+        /// Runs frames for ms of real time.
+        /// </summary>
+        public void Frames(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            do
+            {
+                s_window.ProcessEvents();
+                if (s_window.Exists)
+                {
+                    Program.DrawFrame(s_window, Controller);
+                }
+                Thread.Sleep(10);
+            } while (DateTime.Now < end);
+        }
+
+        public void Tap(float x, float y, int wait = 400)
+        {
+            Controller.OnTouch(x, y, true, false, 0);
+            Frames(30);
+            Controller.OnTouch(x, y, false, true, 0);
+            Frames(wait);
+        }
+
+        public void Tap(Vector2 point, int wait = 400)
+        {
+            Tap(point.X, point.Y, wait);
+        }
+
+        /// <summary>
+        /// Taps the middle of an object's sprite.
+        /// </summary>
+        public void Tap(WindowObject target, int wait = 400)
+        {
+            Tap(Center(target), wait);
+        }
+
+        public static Vector2 Center(WindowObject target)
+        {
+            return target.Sprite.GetPoint(0.5f, 0.5f);
+        }
+
+        public void Drag(Vector2 from, Vector2 to, int wait = 400)
+        {
+            Controller.OnTouch(from.X, from.Y, true, false, 0);
+            Frames(30);
+            for (int i = 1; i <= 4; i++)
+            {
+                Vector2 point = from + (to - from) * (i / 4f);
+                Controller.OnTouch(point.X, point.Y, false, false, 0);
+                Frames(20);
+            }
+            Controller.OnTouch(to.X, to.Y, false, true, 0);
+            Frames(wait);
+        }
+
+        public void Key(InputKeys key, int wait = 400)
+        {
+            Controller.OnKey((int)key, false);
+            Frames(wait);
+        }
+
+        /// <summary>
+        /// The topmost window of a type, or null.
+        /// </summary>
+        public T Top<T>() where T : WindowObject
+        {
+            for (int i = Controller.Windows.Count - 1; i >= 0; i--)
+            {
+                if (Controller.Windows[i] is T)
+                {
+                    return (T)Controller.Windows[i];
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// From the menu into the room, past the intro comic of a new game.
+        /// </summary>
+        public Scene EnterRoom()
+        {
+            MainMenu menu = Top<MainMenu>();
+            Tap(Field<WindowObject>(menu, "m_playButton"), 1200);
+            if (Top<DORRATRO.BusinessLogic.MiniGames.BaseComics>() != null)
+            {
+                Frames(1200);
+                Tap(640, 360, 1600);
+            }
+            Assert.Null(Top<MainMenu>());
+            return Top<Scene>();
+        }
+
+        /// <summary>
+        /// Opens the puzzle behind a tap zone of the room, given in background units.
+        /// </summary>
+        public T Open<T>(float x, float y) where T : WindowObject
+        {
+            Scene scene = Top<Scene>();
+            Tap(scene.Sprite.GetPoint(x / scene.Sprite.Size.X, y / scene.Sprite.Size.Y), 600);
+            T window = Top<T>();
+            Assert.NotNull(window);
+            return window;
+        }
+
+        /// <summary>
+        /// Reads a private field, to find where a piece lies; the play itself goes through
+        /// touches.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    return (T)field.GetValue(owner);
+                }
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+    }
+}
