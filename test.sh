@@ -10,7 +10,7 @@ scratch="$(mktemp -d)"
 printf '[general]\ndrivers=wave\n[wave]\nfile=%s/out.wav\n' "$scratch" > "$scratch/alsoft.conf"
 set +e
 HOME="$scratch" ALSOFT_CONF="$scratch/alsoft.conf" xvfb-run -a -s "-screen 0 1280x1024x24" \
-    mono "$runner" tests/DORRATRO.Tests/bin/Release/net48/DORRATRO.Tests.dll -parallel none -noshadow "$@" | tee "$scratch/log"
+    mono "$runner" tests/DORRATRO.Tests/bin/Release/net48/DORRATRO.Tests.dll -parallel none -noappdomain "$@" | tee "$scratch/log"
 status=${PIPESTATUS[0]}
 grep -oE "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+" "$scratch/log" | tail -1 | awk -F'[:,] *' '{print $2-$4-$6 " passed, " $4+$6 " failed"}'
 rm -rf "$scratch"

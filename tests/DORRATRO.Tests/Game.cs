@@ -31,7 +31,7 @@ namespace DORRATRO.Tests
             {
                 File.Delete(save);
             }
-            if (s_window == null)
+            if (s_window == null || !s_window.Exists)
             {
                 s_window = new GameWindow(1280, 720, GraphicsMode.Default, "DORRATRO");
                 s_window.Visible = true;
