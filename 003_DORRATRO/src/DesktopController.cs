@@ -6,7 +6,7 @@ using DORRATRO.Code;
 using ElmeTro.OpenGL;
 using ElmeTro.UI;
 using ElmeTro.Utility;
-using OpenTK;
+using GameWindow = OpenTK.GameWindow;
 using TK = OpenTK.Graphics.OpenGL;
 
 namespace DORRATRO
@@ -23,7 +23,7 @@ namespace DORRATRO
         /// </summary>
         public const string ItemsKey = "items";
 
-        private static readonly string s_dataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+        private static readonly string s_dataPath = Path.Combine(Path.GetDirectoryName(typeof(DesktopController).Assembly.Location), "Data");
 
         /// <summary>
         /// The registry lives as long as the process, like the game's own flags that register each

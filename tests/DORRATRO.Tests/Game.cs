@@ -12,6 +12,19 @@ using Xunit;
 namespace DORRATRO.Tests
 {
     /// <summary>
+    /// Every test that starts the program shares this collection: they run one after another, and
+    /// the sound thread that the program starts ends with them.
+    /// </summary>
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameCollection>, IDisposable
+    {
+        public void Dispose()
+        {
+            GameSound.Deinit();
+        }
+    }
+
+    /// <summary>
     /// The real program in one real window for the whole run: each Game starts the program anew on
     /// it, as Program does, and plays it with touches, keys and frames in real time.
     /// </summary>
@@ -154,6 +167,29 @@ namespace DORRATRO.Tests
             T window = Top<T>();
             Assert.NotNull(window);
             return window;
+        }
+
+        /// <summary>
+        /// Opens the item panel when it is minimized, then drags the item out of it and drops it
+        /// on the screen point.
+        /// </summary>
+        public void DropItem(string item, Vector2 target, int wait = 600)
+        {
+            Inventory inventory = Field<Inventory>(Controller, "m_inventory");
+            if (Field<bool>(inventory, "m_minimized"))
+            {
+                Key(InputKeys.ZoomM);
+            }
+            foreach (object icon in Field<System.Collections.IList>(inventory, "m_items"))
+            {
+                WindowObject iconObject = (WindowObject)icon;
+                if (Field<string>(iconObject, "m_id") == item)
+                {
+                    Drag(Center(iconObject), target, wait);
+                    return;
+                }
+            }
+            throw new InvalidOperationException("No " + item + " in the item panel");
         }
 
         /// <summary>

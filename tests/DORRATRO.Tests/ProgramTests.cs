@@ -9,6 +9,7 @@ namespace DORRATRO.Tests
     /// <summary>
     /// The program's own jobs, played through the real controller in a real window.
     /// </summary>
+    [Collection("Game")]
     public class ProgramTests
     {
         private static ButtonObject MenuButton(Game game, string field)
