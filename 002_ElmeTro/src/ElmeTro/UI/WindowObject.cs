@@ -21,6 +21,7 @@ namespace ElmeTro.UI
         private bool m_visible;
 
         private Tween m_move;
+        private Vector2 m_moved;
         private Tween m_rotate;
         private Tween m_scaleTo;
 
@@ -127,6 +128,7 @@ namespace ElmeTro.UI
         public void Move(Vector2 target, int time, Action done = null)
         {
             m_move = new Tween(new[] { m_position.X, m_position.Y }, new[] { target.X, target.Y }, time, done);
+            m_moved = m_position;
             if (time <= 0)
             {
                 m_position = target;
@@ -176,8 +178,12 @@ namespace ElmeTro.UI
             Tween move = m_move, rotate = m_rotate, scale = m_scaleTo;
             if (move != null)
             {
+                // A position set while the move runs shifts the rest of the move with it, as a
+                // magnet steered sideways while it drops.
                 float[] v = move.Value;
-                m_position = new Vector2(v[0], v[1]);
+                Vector2 value = new Vector2(v[0], v[1]);
+                m_position = value + (m_position - m_moved);
+                m_moved = value;
             }
             if (rotate != null)
             {
