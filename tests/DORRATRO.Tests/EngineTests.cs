@@ -100,10 +100,12 @@ namespace DORRATRO.Tests
             item.Update();
             Assert.InRange(item.Position.X, 1, 99);
             Assert.Equal(0, moved);
+            // A position set during the move shifts the rest of it, as a steered magnet.
+            item.Position = item.Position + new Vector2(10, 0);
             Wait(80);
             item.Update();
             item.Update();
-            Assert.Equal(100, item.Position.X);
+            Assert.Equal(110, item.Position.X);
             Assert.Equal(50, item.Position.Y);
             Assert.Equal(90, item.Rotation);
             Assert.Equal(2, item.Scale);
