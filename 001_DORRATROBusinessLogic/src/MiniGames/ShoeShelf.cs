@@ -371,8 +371,9 @@ namespace DORRATRO.BusinessLogic.MiniGames {
 
         /// <summary>
         /// Recomputes each row's tilt. Hidden shoes and the shoe being dragged count as zero. Shelf
-        /// animation and the completion check happen only when some row's value differs from its
-        /// circle's current rotation.
+        /// animation and its sound happen only when some row's value differs from its circle's
+        /// current rotation; the completion check runs every time, since the last drop can leave a
+        /// row at the value it showed while its shoe was lifted.
         /// </summary>
         private void UpdateWeights(bool animate) {
             bool check = false;
@@ -402,12 +403,10 @@ namespace DORRATRO.BusinessLogic.MiniGames {
                 }
             }
 
-            if (check) {
-                this.CheckCompleted();
+            this.CheckCompleted();
 
-                if (animate)
-                    GameSound.PlaySound("rotate_shoes");
-            }
+            if (check && animate)
+                GameSound.PlaySound("rotate_shoes");
         }
 
         /// <summary>
