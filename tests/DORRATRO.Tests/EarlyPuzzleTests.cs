@@ -14,26 +14,6 @@ namespace DORRATRO.Tests
     public class EarlyPuzzleTests
     {
         /// <summary>
-        /// The screen point of a puzzle-local point, once the puzzle has finished appearing.
-        /// </summary>
-        private static Vector2 PuzzlePoint(WindowObject puzzle, float x, float y)
-        {
-            return puzzle.Sprite.GetPoint(x / puzzle.Sprite.Size.X, y / puzzle.Sprite.Size.Y);
-        }
-
-        /// <summary>
-        /// Runs frames until the condition holds (animations and queued actions take frames, which
-        /// come slower on a busy machine), for at most ms.
-        /// </summary>
-        private static void FramesUntil(Game game, System.Func<bool> condition, int ms = 8000)
-        {
-            for (int waited = 0; !condition() && waited < ms; waited += 100)
-            {
-                game.Frames(100);
-            }
-        }
-
-        /// <summary>
         /// Opens the item panel first, so the puzzle has moved to its place above it before the drop
         /// point is read, then drops the item on the middle of the target.
         /// </summary>
@@ -48,18 +28,6 @@ namespace DORRATRO.Tests
         }
 
         /// <summary>
-        /// Closes the item panel when it is open, so it covers no puzzle.
-        /// </summary>
-        private static void MinimizeItemPanel(Game game)
-        {
-            Inventory inventory = Game.Field<Inventory>(game.Controller, "m_inventory");
-            if (!Game.Field<bool>(inventory, "m_minimized"))
-            {
-                game.Key(InputKeys.ZoomM, 600);
-            }
-        }
-
-        /// <summary>
         /// Opens a close-up from its tap zone, taps its (last) object and checks the win and the
         /// reward, then closes it.
         /// </summary>
@@ -71,7 +39,7 @@ namespace DORRATRO.Tests
             Assert.True(game.Player.Data.ContainsKey(name + "_win"), name);
             Assert.Contains(reward, game.Player.Items);
             game.Key(InputKeys.BackM, 600);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
         }
 
         [Fact]
@@ -88,7 +56,7 @@ namespace DORRATRO.Tests
             Assert.False(game.Player.Data.ContainsKey("vase_win"));
             Assert.DoesNotContain("item_naildrawer", game.Player.Items);
             game.Key(InputKeys.BackM, 600);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
 
             OpenAndWinCloseUp<Vase>(game, 103, 640, "vase", "item_naildrawer");
             OpenAndWinCloseUp<GlobeBox>(game, 1665, 829, "globebox", "item_shoe_02");
@@ -110,18 +78,18 @@ namespace DORRATRO.Tests
             Assert.False(game.Player.Data.ContainsKey("board_open"));
             Assert.Contains("item_magnet_03", game.Player.Items);
             game.Key(InputKeys.BackM, 600);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
 
             Scarecrow scarecrow = game.Open<Scarecrow>(1570, 452);
             DropItemOn(game, "item_magnet_03", scarecrow);
             Assert.True(game.Player.Data.ContainsKey("scarecrow_win"));
             Assert.DoesNotContain("item_magnet_03", game.Player.Items);
             game.Key(InputKeys.BackM, 600);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
 
             Assert.True(game.Player.Data.ContainsKey("medallion_shown"));
             WindowObject medallion = Game.Field<WindowObject>(scene, "m_medallion");
-            FramesUntil(game, () => medallion.Position.Y == 65, 3000);
+            game.FramesUntil(() => medallion.Position.Y == 65, 3000);
             Assert.Equal(65, medallion.Position.Y);
             game.Open<Medallion>(133, 165);
         }
@@ -141,9 +109,9 @@ namespace DORRATRO.Tests
             game.Player.Data["vase_win"] = true;
             DropItemOn(game, "item_naildrawer", board);
             Assert.True(game.Player.Data.ContainsKey("board_open"));
-            FramesUntil(game, () => board.Controlling);
+            game.FramesUntil(() => board.Controlling);
             Assert.DoesNotContain("item_naildrawer", game.Player.Items);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
             game.Tap(Game.Field<WindowObject>(board, "m_knob"));
             Assert.True(game.Player.Data.ContainsKey("board_win"));
             Assert.Contains("item_knob_tv", game.Player.Items);
@@ -172,7 +140,7 @@ namespace DORRATRO.Tests
             DropItemOn(game, "item_radiolamp", Game.Field<WindowObject>(radio, "m_radioLamp"));
             Assert.True(game.Player.Data.ContainsKey("radio_lamp_put"));
             Assert.DoesNotContain("item_radiolamp", game.Player.Items);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
 
             // From any start: all lines to cell 0, where a line held at the edge lets its partner
             // move alone, then onto the cells 2, 7, 4, 1.
@@ -184,7 +152,7 @@ namespace DORRATRO.Tests
             Assert.False(game.Player.Data.ContainsKey("radio_open"));
             TuneRadio(game, radio, 0, false, 2);
             TuneRadio(game, radio, 0, true, 2);
-            FramesUntil(game, () => game.Player.Data.ContainsKey("radio_open") && radio.Controlling);
+            game.FramesUntil(() => game.Player.Data.ContainsKey("radio_open") && radio.Controlling);
             Assert.True(game.Player.Data.ContainsKey("radio_open"));
 
             game.Tap(Game.Field<WindowObject>(radio, "m_videoTape"));
@@ -207,7 +175,7 @@ namespace DORRATRO.Tests
             DropItemOn(game, "item_safetyfuse", lever);
             Assert.True(game.Player.Data.ContainsKey("lever_fused"));
             Assert.DoesNotContain("item_safetyfuse", game.Player.Items);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
             game.Tap(leverUp);
             Assert.True(game.Player.Data.ContainsKey("lever_win"));
             game.Key(InputKeys.BackM, 600);
@@ -229,24 +197,24 @@ namespace DORRATRO.Tests
             }
             // The first button turns the diamond 0, 5, 9, 4: each piece on it moves one step round.
             game.Tap(Game.Field<ButtonObject[]>(box, "m_buttons")[0]);
-            FramesUntil(game, () => cellOf(System.Array.IndexOf(before, 0)) != 0);
+            game.FramesUntil(() => cellOf(System.Array.IndexOf(before, 0)) != 0);
             int[] path = { 0, 5, 9, 4 };
             for (int i = 0; i < figures.Length; i++)
             {
                 int step = System.Array.IndexOf(path, before[i]);
                 Assert.Equal(step < 0 ? before[i] : path[(step + 1) % 4], cellOf(i));
             }
-            game.Tap(PuzzlePoint(box, 1700, 900));
+            game.Tap(Game.Local(box, 1700, 900));
             Assert.DoesNotContain("item_shoe_01", game.Player.Items);
 
             // The start is shuffled at random: the box is solved through its paid help.
             game.Controller.Store.AnswerPaid(true);
             game.Tap(Game.Field<ButtonObject>(box, "m_helpButton"));
-            FramesUntil(game, () => game.Top<GameDialog>() != null);
+            game.FramesUntil(() => game.Top<GameDialog>() != null);
             game.Tap(game.Top<GameDialog>().Children[1]);
-            FramesUntil(game, () => game.Player.Data.ContainsKey("shoe_box_open") && box.Controlling);
+            game.FramesUntil(() => game.Player.Data.ContainsKey("shoe_box_open") && box.Controlling);
             Assert.True(game.Player.Data.ContainsKey("shoe_box_open"));
-            game.Tap(PuzzlePoint(box, 970, 545));
+            game.Tap(Game.Local(box, 970, 545));
             Assert.True(game.Player.Data.ContainsKey("shoe_box_win"));
             Assert.Contains("item_shoe_01", game.Player.Items);
         }

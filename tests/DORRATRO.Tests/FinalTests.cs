@@ -26,23 +26,9 @@ namespace DORRATRO.Tests
         private static readonly int[] BlockHeights = { 2, 1, 1 };
         private static readonly int[] PipeTargets = { 1, 0, 1, 0, 0 };
 
-        private static Vector2 LocalToScreen(Final final, float x, float y)
-        {
-            return final.Sprite.GetPoint(x / final.Sprite.Size.X, y / final.Sprite.Size.Y);
-        }
-
         private static WindowObject Part(Final final, string field)
         {
             return Game.Field<WindowObject>(final, field);
-        }
-
-        private static void MinimizeItemPanel(Game game)
-        {
-            Inventory inventory = Game.Field<Inventory>(game.Controller, "m_inventory");
-            if (!Game.Field<bool>(inventory, "m_minimized"))
-            {
-                game.Key(InputKeys.ZoomM);
-            }
         }
 
         /// <summary>
@@ -144,14 +130,14 @@ namespace DORRATRO.Tests
         private static void DragBlock(Game game, Final final, int corner, int shiftX, int shiftY)
         {
             Vector2 from = Game.Center(BlockAt(final, corner));
-            Vector2 cell = LocalToScreen(final, PipeFieldStep * 1.3f, PipeFieldStep * 1.3f) - LocalToScreen(final, 0, 0);
+            Vector2 cell = Game.Local(final, PipeFieldStep * 1.3f, PipeFieldStep * 1.3f) - Game.Local(final, 0, 0);
             game.Drag(from, from + new Vector2(cell.X * shiftX, cell.Y * shiftY), 200);
         }
 
         private static Vector2 CoinCell(Final final, int cell)
         {
             Vector2 local = CoinFieldStart + new Vector2(cell % CoinFieldSize, cell / CoinFieldSize) * CoinFieldStep;
-            return LocalToScreen(final, local.X, local.Y);
+            return Game.Local(final, local.X, local.Y);
         }
 
         /// <summary>
@@ -220,7 +206,7 @@ namespace DORRATRO.Tests
             game.DropItem("item_spray_bulb", Game.Center(Part(final, "m_sprayBulb")));
             Assert.True(game.Player.Data.ContainsKey("final_spray_bulb_put"));
             Assert.DoesNotContain("item_spray_bulb", game.Player.Items);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
 
             // Before the pipes are solved the bulb only blows in vain.
             game.Tap(Part(final, "m_sprayBulbPress"));
@@ -259,7 +245,7 @@ namespace DORRATRO.Tests
             Assert.True(game.Player.Data.ContainsKey("final_cloud_moved"));
             game.Tap(Part(final, "m_scissorsItemBottom"));
             Assert.Contains("item_scissor_bottom", game.Player.Items);
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
 
             // A coin dropped on a cell that is not its neighbour goes back; neighbours swap.
             WindowObject[] coins = Game.Field<WindowObject[]>(final, "m_coins");
@@ -281,17 +267,17 @@ namespace DORRATRO.Tests
             // The scissors are taken only when both halves are on the centre part.
             game.DropItem("item_scissor_top", Game.Center(Part(final, "m_scissorsMakeCenter")));
             Assert.True(game.Player.Data.ContainsKey("final_scissors_put_top"));
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
             game.Tap(Part(final, "m_scissorsMakeTop"));
             Assert.DoesNotContain("item_scissor", game.Player.Items);
             game.DropItem("item_scissor_bottom", Game.Center(Part(final, "m_scissorsMakeCenter")));
             Assert.True(game.Player.Data.ContainsKey("final_scissors_put_bottom"));
-            MinimizeItemPanel(game);
+            game.MinimizeItemPanel();
             game.Tap(Part(final, "m_scissorsMakeTop"), 3000);
             Assert.Contains("item_scissor", game.Player.Items);
             Assert.True(game.Player.Data.ContainsKey("final_open"));
 
-            game.DropItem("item_scissor", LocalToScreen(final, 970, 545), 6000);
+            game.DropItem("item_scissor", Game.Local(final, 970, 545), 6000);
             Assert.DoesNotContain("item_scissor", game.Player.Items);
             Assert.True(game.Player.Data.ContainsKey("game_over"));
             Assert.Null(game.Top<Final>());

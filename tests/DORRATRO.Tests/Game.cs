@@ -170,6 +170,44 @@ namespace DORRATRO.Tests
         }
 
         /// <summary>
+        /// The screen point of a point in a window's own units, once it has finished appearing.
+        /// </summary>
+        public static Vector2 Local(WindowObject window, float x, float y)
+        {
+            return window.Sprite.GetPoint(x / window.Sprite.Size.X, y / window.Sprite.Size.Y);
+        }
+
+        public static Vector2 Local(WindowObject window, Vector2 point)
+        {
+            return Local(window, point.X, point.Y);
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds (animations and queued actions take frames, which
+        /// come slower on a busy machine), for at most ms; returns whether it holds.
+        /// </summary>
+        public bool FramesUntil(Func<bool> condition, int ms = 8000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (!condition() && DateTime.Now < end)
+            {
+                Frames(20);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Closes the item panel when it is open, so it covers no puzzle.
+        /// </summary>
+        public void MinimizeItemPanel()
+        {
+            if (!Field<bool>(Field<Inventory>(Controller, "m_inventory"), "m_minimized"))
+            {
+                Key(InputKeys.ZoomM, 600);
+            }
+        }
+
+        /// <summary>
         /// Opens the item panel when it is minimized, then drags the item out of it and drops it
         /// on the screen point.
         /// </summary>

@@ -33,14 +33,6 @@ namespace DORRATRO.Tests
             return game;
         }
 
-        /// <summary>
-        /// A point of a puzzle in its own units, on the screen.
-        /// </summary>
-        private static Vector2 Local(WindowObject puzzle, float x, float y)
-        {
-            return puzzle.Sprite.GetPoint(x / puzzle.Sprite.Size.X, y / puzzle.Sprite.Size.Y);
-        }
-
         private static bool PanelMinimized(Game game)
         {
             return Game.Field<bool>(Game.Field<Inventory>(game.Controller, "m_inventory"), "m_minimized");
@@ -78,16 +70,6 @@ namespace DORRATRO.Tests
             Vector2 last = points[points.Count - 1];
             game.Controller.OnTouch(last.X, last.Y, false, true, 0);
             game.Frames(wait);
-        }
-
-        private static bool WaitFor(Game game, Func<bool> condition, int ms)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(ms);
-            while (!condition() && DateTime.Now < end)
-            {
-                game.Frames(20);
-            }
-            return condition();
         }
 
         /// <summary>
@@ -133,18 +115,18 @@ namespace DORRATRO.Tests
         {
             WindowObject magnet = Game.Field<WindowObject>(aquarium, "m_magnet");
             WindowObject gear = Game.Field<WindowObject>(aquarium, "m_gear");
-            Swipe(game, new[] { Game.Center(magnet), Local(aquarium, gear.Position.X, 500) }, 100);
+            Swipe(game, new[] { Game.Center(magnet), Game.Local(aquarium, gear.Position.X, 500) }, 100);
             Assert.True(Game.Field<bool>(aquarium, "m_magnetMove"));
-            if (!WaitFor(game, () => Game.Field<bool>(aquarium, "m_gearHooked"), 4000))
+            if (!game.FramesUntil(() => Game.Field<bool>(aquarium, "m_gearHooked"), 4000))
             {
                 return false;
             }
 
-            Vector2 finger = Local(aquarium, magnet.Position.X, 500);
+            Vector2 finger = Game.Local(aquarium, magnet.Position.X, 500);
             game.Controller.OnTouch(finger.X, finger.Y, true, false, 0);
             while (Game.Field<bool>(aquarium, "m_gearHooked") && !Game.Field<bool>(aquarium, "m_gearWin"))
             {
-                finger = Local(aquarium, SafeMagnetX(aquarium), 500);
+                finger = Game.Local(aquarium, SafeMagnetX(aquarium), 500);
                 game.Controller.OnTouch(finger.X, finger.Y, false, false, 0);
                 game.Frames(20);
             }
@@ -170,7 +152,7 @@ namespace DORRATRO.Tests
                 // A gear knocked loose falls back to the floor before the next try.
                 if (!won)
                 {
-                    WaitFor(game, () => !Game.Field<bool>(aquarium, "m_magnetMove") && Game.Field<WindowObject>(aquarium, "m_gear").Position.Y == 985, 8000);
+                    game.FramesUntil(() => !Game.Field<bool>(aquarium, "m_magnetMove") && Game.Field<WindowObject>(aquarium, "m_gear").Position.Y == 985, 8000);
                 }
             }
             Assert.True(won);
@@ -188,7 +170,7 @@ namespace DORRATRO.Tests
             game.Tap(Game.Field<WindowObject>(lamp, "m_razor"));
             Assert.False(game.Player.Data.ContainsKey("lamp_win"));
 
-            DropOn(game, "item_lamp", () => Local(lamp, 650, 500), 1200);
+            DropOn(game, "item_lamp", () => Game.Local(lamp, 650, 500), 1200);
             Assert.DoesNotContain("item_lamp", game.Player.Items);
             game.Tap(Game.Field<WindowObject>(lamp, "m_razor"));
             Assert.True(game.Player.Data.ContainsKey("lamp_win"));
@@ -200,7 +182,7 @@ namespace DORRATRO.Tests
         {
             Game game = EnterRoomWith(new[] { "item_gear", "item_arrow" });
             Clock clock = game.Open<Clock>(537, 537);
-            DropOn(game, "item_arrow", () => Local(clock, 300, 300));
+            DropOn(game, "item_arrow", () => Game.Local(clock, 300, 300));
             Assert.DoesNotContain("item_arrow", game.Player.Items);
 
             // The minute hand turned clockwise from 12 to 40 past; the hour hand stays at 3.
@@ -266,7 +248,7 @@ namespace DORRATRO.Tests
         {
             Game game = EnterRoomWith(new string[0]);
             Scene scene = game.Top<Scene>();
-            game.Tap(Local(scene, 1031.5f, 317.5f), 600);
+            game.Tap(Game.Local(scene, 1031.5f, 317.5f), 600);
             Assert.Null(game.Top<Cage>());
 
             game.Player.Data["tv_win"] = true;
@@ -283,7 +265,7 @@ namespace DORRATRO.Tests
         {
             Game game = EnterRoomWith(new[] { "item_key" });
             Suitcase suitcase = game.Open<Suitcase>(1024.5f, 844.5f);
-            DropOn(game, "item_key", () => Local(suitcase, 650, 525), 2000);
+            DropOn(game, "item_key", () => Game.Local(suitcase, 650, 525), 2000);
             Assert.True(game.Player.Data.ContainsKey("suitcase_win"));
             Assert.DoesNotContain("item_key", game.Player.Items);
 

@@ -29,14 +29,6 @@ namespace DORRATRO.Tests
         }
 
         /// <summary>
-        /// The screen point of a point in the puzzle's own unscaled units.
-        /// </summary>
-        private static Vector2 ScreenPoint(WindowObject puzzle, Vector2 local)
-        {
-            return puzzle.Sprite.GetPoint(local.X / puzzle.Sprite.Size.X, local.Y / puzzle.Sprite.Size.Y);
-        }
-
-        /// <summary>
         /// Drops an item on the screen point, then minimizes the item panel if it stayed open, so it
         /// takes no later touch.
         /// </summary>
@@ -51,7 +43,7 @@ namespace DORRATRO.Tests
 
         private static Vector2 ChessCell(Chess chess, int cell)
         {
-            return ScreenPoint(chess, new Vector2(196 + (cell % 5 + 0.5f) * 243 - 1, 48 + (cell / 5 + 0.5f) * 243 - 16));
+            return Game.Local(chess, new Vector2(196 + (cell % 5 + 0.5f) * 243 - 1, 48 + (cell / 5 + 0.5f) * 243 - 16));
         }
 
         private static void ChessMove(Game game, Chess chess, int from, int to)
@@ -64,7 +56,7 @@ namespace DORRATRO.Tests
         {
             Game game = StartInRoomWith("item_king");
             Chess chess = game.Open<Chess>(132, 1029);
-            DropAndCloseThePanel(game, "item_king", ScreenPoint(chess, new Vector2(804, 545)));
+            DropAndCloseThePanel(game, "item_king", Game.Local(chess, new Vector2(804, 545)));
             Assert.True(game.Player.Data.ContainsKey("chess_king_put"));
             Assert.DoesNotContain("item_king", game.Player.Items);
             game.Frames(3400);
@@ -93,18 +85,18 @@ namespace DORRATRO.Tests
         {
             Game game = StartInRoomWith("item_insulating_tape", "item_knob_tv", "item_videotape");
             Tv tv = game.Open<Tv>(679, 760);
-            Vector2 knob = ScreenPoint(tv, new Vector2(982, 266));
+            Vector2 knob = Game.Local(tv, new Vector2(982, 266));
             DropAndCloseThePanel(game, "item_knob_tv", knob);
             Assert.True(game.Player.Data.ContainsKey("tv_knob_used"));
             game.Tap(knob);
             Assert.False(game.Player.Data.ContainsKey("tv_knob_turned"));
 
-            DropAndCloseThePanel(game, "item_insulating_tape", ScreenPoint(tv, new Vector2(1206, 910)));
+            DropAndCloseThePanel(game, "item_insulating_tape", Game.Local(tv, new Vector2(1206, 910)));
             Assert.True(game.Player.Data.ContainsKey("tv_insulated"));
             game.Tap(knob);
             Assert.True(game.Player.Data.ContainsKey("tv_knob_turned"));
 
-            DropAndCloseThePanel(game, "item_videotape", ScreenPoint(tv, new Vector2(700, 500)));
+            DropAndCloseThePanel(game, "item_videotape", Game.Local(tv, new Vector2(700, 500)));
             game.Frames(3400);
             Assert.True(game.Player.Data.ContainsKey("tv_win"));
             Assert.Empty(game.Player.Items);
@@ -115,7 +107,7 @@ namespace DORRATRO.Tests
 
         private static void HanoiMove(Game game, HanoiTower hanoi, int from, int to)
         {
-            game.Drag(ScreenPoint(hanoi, s_hanoiCells[from]), ScreenPoint(hanoi, s_hanoiCells[to]), 500);
+            game.Drag(Game.Local(hanoi, s_hanoiCells[from]), Game.Local(hanoi, s_hanoiCells[to]), 500);
         }
 
         [Fact]
@@ -136,10 +128,10 @@ namespace DORRATRO.Tests
             }
             Assert.False(game.Player.Data.ContainsKey("hanoi_open"));
 
-            DropAndCloseThePanel(game, "item_hanoi_figure", ScreenPoint(hanoi, s_hanoiCells[0]));
+            DropAndCloseThePanel(game, "item_hanoi_figure", Game.Local(hanoi, s_hanoiCells[0]));
             Assert.True(game.Player.Data.ContainsKey("hanoi_open"));
             game.Frames(9000);
-            game.Tap(ScreenPoint(hanoi, new Vector2(558, 236)));
+            game.Tap(Game.Local(hanoi, new Vector2(558, 236)));
             Assert.True(game.Player.Data.ContainsKey("hanoi_win"));
             Assert.Equal(new[] { "item_insulating_tape" }, game.Player.Items.ToArray());
         }
@@ -174,13 +166,13 @@ namespace DORRATRO.Tests
                 {
                     if (Game.Field<int>(shoe, "m_targetIndex") == cell && Game.Field<int>(shoe, "m_index") != cell)
                     {
-                        game.Drag(Game.Center(shoe), ScreenPoint(shelf, s_shoeCells[cell]));
+                        game.Drag(Game.Center(shoe), Game.Local(shelf, s_shoeCells[cell]));
                         break;
                     }
                 }
             }
             Assert.True(game.Player.Data.ContainsKey("shoe_shelf_open"));
-            game.Tap(ScreenPoint(shelf, new Vector2(978, 326)));
+            game.Tap(Game.Local(shelf, new Vector2(978, 326)));
             Assert.True(game.Player.Data.ContainsKey("shoe_shelf_win"));
             Assert.Equal(new[] { "item_lamp" }, game.Player.Items.ToArray());
         }
@@ -197,7 +189,7 @@ namespace DORRATRO.Tests
                 for (int dx = -40; dx <= 40; dx += 20)
                 {
                     Vector2 point = tile.Position + new Vector2(dx, dy);
-                    bool covered = ScreenPoint(watchmaker, point).Y > 650;
+                    bool covered = Game.Local(watchmaker, point).Y > 650;
                     for (int i = order + 1; i < watchmaker.Children.Count && !covered; i++)
                     {
                         Vector2 other = watchmaker.Children[i].Position;
@@ -220,7 +212,7 @@ namespace DORRATRO.Tests
         {
             Vector2 from = FreePointOf(watchmaker, tile).Value;
             Vector2 home = new Vector2(722 + 102 * (cell % 6), 142 + 102 * (cell / 6));
-            game.Drag(ScreenPoint(watchmaker, from), ScreenPoint(watchmaker, from + home - tile.Position), 600);
+            game.Drag(Game.Local(watchmaker, from), Game.Local(watchmaker, from + home - tile.Position), 600);
         }
 
         [Fact]
@@ -228,7 +220,7 @@ namespace DORRATRO.Tests
         {
             Game game = StartInRoomWith("item_razor");
             Watchmaker watchmaker = game.Open<Watchmaker>(420, 433);
-            DropAndCloseThePanel(game, "item_razor", ScreenPoint(watchmaker, new Vector2(970, 545)));
+            DropAndCloseThePanel(game, "item_razor", Game.Local(watchmaker, new Vector2(970, 545)));
             Assert.True(game.Player.Data.ContainsKey("watchmaker_unlocked"));
             game.Frames(1600);
 
@@ -256,7 +248,7 @@ namespace DORRATRO.Tests
             game.Tap(Game.Field<ButtonObject>(watchmaker, "m_helpButton"), 600);
             game.Tap(game.Top<GameDialog>().Children[1], 1000);
             Assert.True(game.Player.Data.ContainsKey("watchmaker_open"));
-            game.Tap(ScreenPoint(watchmaker, new Vector2(970, 545)));
+            game.Tap(Game.Local(watchmaker, new Vector2(970, 545)));
             game.Tap(Game.Center(Game.Field<WindowObject>(watchmaker, "m_boxOpen")));
             Assert.True(game.Player.Data.ContainsKey("watchmaker_win"));
             Assert.Equal(new[] { "item_arrow" }, game.Player.Items.ToArray());
