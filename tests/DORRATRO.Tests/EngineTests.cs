@@ -87,6 +87,27 @@ namespace DORRATRO.Tests
             Assert.Equal(2, below.Touches);
         }
 
+        private class CountingSprite : DummyObject.DummySprite
+        {
+            public int Draws;
+            public CountingSprite() : base(new Vector2(0, 0), new Vector2(10, 10)) { }
+            public override void Draw(object canvas)
+            {
+                Draws++;
+            }
+        }
+
+        [Fact]
+        public void AHiddenObjectDrawsItsVisibleChildrenButNotItself()
+        {
+            CountingSprite parentSprite = new CountingSprite(), shownSprite = new CountingSprite(), hiddenSprite = new CountingSprite();
+            WindowObject parent = new WindowObject(null, parentSprite) { Visible = false };
+            parent.AddChild(new WindowObject(parent, shownSprite));
+            parent.AddChild(new WindowObject(parent, hiddenSprite) { Visible = false });
+            parent.Draw(null);
+            Assert.Equal(new[] { 0, 1, 0 }, new[] { parentSprite.Draws, shownSprite.Draws, hiddenSprite.Draws });
+        }
+
         [Fact]
         public void TweensReachTheirTargetAndCallBackOnce()
         {

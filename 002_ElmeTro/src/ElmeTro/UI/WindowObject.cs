@@ -226,15 +226,15 @@ namespace ElmeTro.UI
         }
 
         /// <summary>
-        /// Draws the sprite, then the children, when visible.
+        /// Draws the sprite when visible, then the children, each by its own Visible: a hidden
+        /// fish still shows its slices, and the aquarium hides only its own back.
         /// </summary>
         public virtual void Draw(object canvas)
         {
-            if (!m_visible)
+            if (m_visible)
             {
-                return;
+                m_sprite.Draw(canvas);
             }
-            m_sprite.Draw(canvas);
             foreach (WindowObject child in m_children.ToArray())
             {
                 child.Draw(canvas);
