@@ -241,7 +241,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 						// No axis is chosen until the finger has moved at least 10 units from
 						// where it grabbed. This stops a tap from starting a slide.
 						Vector2 dragShift = m_drag.Position - new Vector2(tx, ty) - m_dragShift;
-						if (dragShift.Length < 10)
+						if (dragShift.Length() < 10)
 						{	
 							return true;
 						}

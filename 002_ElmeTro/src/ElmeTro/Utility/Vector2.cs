@@ -17,14 +17,14 @@ namespace ElmeTro.Utility
             Y = y;
         }
 
-        public float Length
+        public float Length()
         {
-            get { return (float)Math.Sqrt(X * X + Y * Y); }
+            return (float)Math.Sqrt(X * X + Y * Y);
         }
 
         public float Distance(Vector2 other)
         {
-            return (this - other).Length;
+            return (this - other).Length();
         }
 
         /// <summary>
