@@ -128,11 +128,12 @@ namespace DORRATRO.Tests
         public void TheExitButtonClosesTheWindow()
         {
             Game game = new Game();
-            MainMenu menu = game.Top<MainMenu>();
+            // The exit button is the right-hand button that is not a sound button.
             ButtonObject exit = null;
-            foreach (WindowObject child in menu.Children)
+            foreach (WindowObject child in game.Top<MainMenu>().Children)
             {
-                if (child is ButtonObject && child.Sprite.Size.X > 0 && child != MenuButton(game, "m_playButton") && child.Sprite.GetPoint(0.5f, 0.5f).X > 640 && child != MenuButton(game, "m_soundEnabledButton") && child != MenuButton(game, "m_soundDisabledButton"))
+                if (child is ButtonObject && Game.Center(child).X > 700
+                    && child != MenuButton(game, "m_soundEnabledButton") && child != MenuButton(game, "m_soundDisabledButton"))
                 {
                     exit = (ButtonObject)child;
                 }
