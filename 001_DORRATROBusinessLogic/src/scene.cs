@@ -266,7 +266,6 @@ namespace DORRATRO.BusinessLogic
     /// </summary>
     public override bool Update()
     {
-      GameController controller = (GameController)Controller;
       if (!m_entered)
       {
         m_entered = true;
@@ -278,10 +277,7 @@ namespace DORRATRO.BusinessLogic
       if (!m_player.Data.ContainsKey("initial"))
       {
         m_player.Data["initial"] = true;
-        controller.HideUI(300);
-        BaseComics comics = new BaseComics(controller, m_player, "comix", s_comicTextPosition, "comix_text_1", "comix_text_2", "comix_text_3");
-        comics.OnClose += ResumeGame;
-        controller.Windows.Add(comics);
+        ShowComics("comix", ResumeGame, "comix_text_1", "comix_text_2", "comix_text_3");
       }
 
       if (m_player.Data.ContainsKey("lever_win") && !m_player.Data.ContainsKey("painting_shown"))
@@ -315,18 +311,27 @@ namespace DORRATRO.BusinessLogic
       if (m_player.Data.ContainsKey("game_over") && !m_gameOver)
       {
         m_gameOver = true;
-        controller.HideUI(300);
-        BaseComics comics = new BaseComics(controller, m_player, "comix_final", s_comicTextPosition, "comix_final_text_1", "comix_final_text_2");
-        comics.OnClose += () =>
+        ShowComics("comix_final", () =>
         {
           ClearPlayer();
           // With no window left the controller brings the main menu back.
           Remove();
-        };
-        controller.Windows.Add(comics);
+        }, "comix_final_text_1", "comix_final_text_2");
       }
 
       return base.Update();
+    }
+
+    /// <summary>
+    /// Hides the UI and shows a comic over the scene; onClose runs once it has gone.
+    /// </summary>
+    void ShowComics(string prefix, Action onClose, params string[] textSprites)
+    {
+      GameController controller = (GameController)Controller;
+      controller.HideUI(300);
+      BaseComics comics = new BaseComics(controller, m_player, prefix, s_comicTextPosition, textSprites);
+      comics.OnClose += onClose;
+      controller.Windows.Add(comics);
     }
 
     void ShowPainting()

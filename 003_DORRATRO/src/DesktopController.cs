@@ -37,7 +37,7 @@ namespace DORRATRO
         private readonly SettingsWrapper m_settings;
         private readonly AppStore m_store = new AppStore();
         private int m_savedVersion;
-        private string m_savedItems;
+        private bool m_itemsChanged;
 
         private long m_splashEnd;
         private int m_splashTime;
@@ -50,7 +50,8 @@ namespace DORRATRO
             m_window = window;
             m_settings = settings;
             m_savedVersion = player.Version;
-            m_savedItems = string.Join(",", player.Items);
+            player.ItemAdded += (item, x, y) => m_itemsChanged = true;
+            player.ItemRemoved += item => m_itemsChanged = true;
         }
 
         public static string DataPath
@@ -133,13 +134,12 @@ namespace DORRATRO
         /// </summary>
         private void SaveProgress()
         {
-            string items = string.Join(",", Player.Items);
-            if (m_settings.Values == null || (Player.Version == m_savedVersion && items == m_savedItems))
+            if (m_settings.Values == null || (Player.Version == m_savedVersion && !m_itemsChanged))
             {
                 return;
             }
             m_savedVersion = Player.Version;
-            m_savedItems = items;
+            m_itemsChanged = false;
             m_settings.Values.Clear();
             foreach (KeyValuePair<string, object> pair in Player.Data)
             {

@@ -68,7 +68,16 @@ namespace ElmeTro.UI
 
         private bool Playing
         {
-            get { return !m_paused && m_animation.FrameCount > 1 && m_animation.FrameTime > 0 && m_animation.FrameTime < int.MaxValue; }
+            get { return !m_paused && Animates; }
+        }
+
+        /// <summary>
+        /// A speed of 0 gives a frame time that is not a positive int: such an animation stands
+        /// on the frame Frame chose.
+        /// </summary>
+        private bool Animates
+        {
+            get { return m_animation.FrameCount > 1 && m_animation.FrameTime > 0 && m_animation.FrameTime < int.MaxValue; }
         }
 
         public override int Frame
@@ -76,7 +85,7 @@ namespace ElmeTro.UI
             get
             {
                 int frame = m_frame;
-                if (m_animation.FrameCount > 1 && m_animation.FrameTime > 0 && m_animation.FrameTime < int.MaxValue)
+                if (Animates)
                 {
                     frame += (int)(((m_paused ? m_pauseTime : GameTime.Now) - m_animationStart) / m_animation.FrameTime);
                 }

@@ -127,44 +127,50 @@ namespace ElmeTro.UI
 
         public void Move(Vector2 target, int time, Action done = null)
         {
-            m_move = new Tween(new[] { m_position.X, m_position.Y }, new[] { target.X, target.Y }, time, done);
             m_moved = m_position;
-            if (time <= 0)
+            Start(ref m_move, new Tween(new[] { m_position.X, m_position.Y }, new[] { target.X, target.Y }, time, done, v =>
             {
-                m_position = target;
-                m_move = null;
-                if (done != null)
-                {
-                    done();
-                }
-            }
+                // A position set while the move runs shifts the rest of the move with it, as a
+                // magnet steered sideways while it drops.
+                Vector2 value = new Vector2(v[0], v[1]);
+                m_position = value + (m_position - m_moved);
+                m_moved = value;
+            }));
         }
 
         public void Rotate(float angle, int time, Action done = null)
         {
-            m_rotate = new Tween(new[] { m_rotation }, new[] { angle }, time, done);
-            if (time <= 0)
-            {
-                m_rotation = angle;
-                m_rotate = null;
-                if (done != null)
-                {
-                    done();
-                }
-            }
+            Start(ref m_rotate, new Tween(new[] { m_rotation }, new[] { angle }, time, done, v => m_rotation = v[0]));
         }
 
         public void ScaleTo(float scale, int time, Action done = null)
         {
-            m_scaleTo = new Tween(new[] { m_scale }, new[] { scale }, time, done);
-            if (time <= 0)
+            Start(ref m_scaleTo, new Tween(new[] { m_scale }, new[] { scale }, time, done, v => m_scale = v[0]));
+        }
+
+        /// <summary>
+        /// Runs the tween in its slot; a zero time acts at once.
+        /// </summary>
+        private static void Start(ref Tween slot, Tween tween)
+        {
+            slot = tween;
+            if (tween.Finished)
             {
-                m_scale = scale;
-                m_scaleTo = null;
-                if (done != null)
-                {
-                    done();
-                }
+                tween.Apply();
+                End(ref slot, tween);
+            }
+        }
+
+        /// <summary>
+        /// Empties the slot and calls back once the tween's time is over, unless another tween has
+        /// taken its slot meanwhile.
+        /// </summary>
+        private static void End(ref Tween slot, Tween tween)
+        {
+            if (tween != null && tween.Finished && slot == tween)
+            {
+                slot = null;
+                tween.Complete();
             }
         }
 
@@ -176,22 +182,12 @@ namespace ElmeTro.UI
         {
             bool changed = m_move != null || m_rotate != null || m_scaleTo != null;
             Tween move = m_move, rotate = m_rotate, scale = m_scaleTo;
-            if (move != null)
+            foreach (Tween tween in new[] { move, rotate, scale })
             {
-                // A position set while the move runs shifts the rest of the move with it, as a
-                // magnet steered sideways while it drops.
-                float[] v = move.Value;
-                Vector2 value = new Vector2(v[0], v[1]);
-                m_position = value + (m_position - m_moved);
-                m_moved = value;
-            }
-            if (rotate != null)
-            {
-                m_rotation = rotate.Value[0];
-            }
-            if (scale != null)
-            {
-                m_scale = scale.Value[0];
+                if (tween != null)
+                {
+                    tween.Apply();
+                }
             }
 
             m_sprite.Position = ActualPosition;
@@ -207,21 +203,9 @@ namespace ElmeTro.UI
 
             // Callbacks run last, so one that starts a new tween or removes this object sees a
             // finished state.
-            if (move != null && move.Finished && m_move == move)
-            {
-                m_move = null;
-                move.Complete();
-            }
-            if (rotate != null && rotate.Finished && m_rotate == rotate)
-            {
-                m_rotate = null;
-                rotate.Complete();
-            }
-            if (scale != null && scale.Finished && m_scaleTo == scale)
-            {
-                m_scaleTo = null;
-                scale.Complete();
-            }
+            End(ref m_move, move);
+            End(ref m_rotate, rotate);
+            End(ref m_scaleTo, scale);
             return changed;
         }
 
@@ -269,9 +253,11 @@ namespace ElmeTro.UI
             private readonly long m_start;
             private readonly int m_time;
             private readonly Action m_done;
+            private readonly Action<float[]> m_apply;
 
-            public Tween(float[] from, float[] to, int time, Action done)
+            public Tween(float[] from, float[] to, int time, Action done, Action<float[]> apply)
             {
+                m_apply = apply;
                 m_from = from;
                 m_to = to;
                 m_start = GameTime.Now;
@@ -284,11 +270,23 @@ namespace ElmeTro.UI
                 get { return GameTime.Now - m_start >= m_time; }
             }
 
-            public float[] Value
+            /// <summary>
+            /// Sets the values reached by now.
+            /// </summary>
+            public void Apply()
+            {
+                m_apply(Value);
+            }
+
+            private float[] Value
             {
                 get
                 {
-                    float t = m_time <= 0 ? 1f : Math.Min(1f, (GameTime.Now - m_start) / (float)m_time);
+                    if (Finished)
+                    {
+                        return m_to;
+                    }
+                    float t = (GameTime.Now - m_start) / (float)m_time;
                     float[] result = new float[m_from.Length];
                     for (int i = 0; i < result.Length; i++)
                     {
