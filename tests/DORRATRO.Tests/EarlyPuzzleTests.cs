@@ -14,20 +14,6 @@ namespace DORRATRO.Tests
     public class EarlyPuzzleTests
     {
         /// <summary>
-        /// Opens the item panel first, so the puzzle has moved to its place above it before the drop
-        /// point is read, then drops the item on the middle of the target.
-        /// </summary>
-        private static void DropItemOn(Game game, string item, WindowObject target)
-        {
-            Inventory inventory = Game.Field<Inventory>(game.Controller, "m_inventory");
-            if (Game.Field<bool>(inventory, "m_minimized"))
-            {
-                game.Key(InputKeys.ZoomM, 600);
-            }
-            game.DropItem(item, Game.Center(target));
-        }
-
-        /// <summary>
         /// Opens a close-up from its tap zone, taps its (last) object and checks the win and the
         /// reward, then closes it.
         /// </summary>
@@ -52,7 +38,7 @@ namespace DORRATRO.Tests
 
             Vase vase = game.Open<Vase>(103, 640);
             WindowObject naildrawer = Game.Field<WindowObject[]>(vase, "m_objects")[0];
-            DropItemOn(game, "item_radiolamp", naildrawer);
+            game.DropItem("item_radiolamp", () => Game.Center(naildrawer));
             Assert.False(game.Player.Data.ContainsKey("vase_win"));
             Assert.DoesNotContain("item_naildrawer", game.Player.Items);
             game.Key(InputKeys.BackM, 600);
@@ -74,14 +60,14 @@ namespace DORRATRO.Tests
             Scene scene = game.EnterRoom();
 
             Board board = game.Open<Board>(977, 1127);
-            DropItemOn(game, "item_magnet_03", board);
+            game.DropItem("item_magnet_03", () => Game.Center(board));
             Assert.False(game.Player.Data.ContainsKey("board_open"));
             Assert.Contains("item_magnet_03", game.Player.Items);
             game.Key(InputKeys.BackM, 600);
             game.MinimizeItemPanel();
 
             Scarecrow scarecrow = game.Open<Scarecrow>(1570, 452);
-            DropItemOn(game, "item_magnet_03", scarecrow);
+            game.DropItem("item_magnet_03", () => Game.Center(scarecrow));
             Assert.True(game.Player.Data.ContainsKey("scarecrow_win"));
             Assert.DoesNotContain("item_magnet_03", game.Player.Items);
             game.Key(InputKeys.BackM, 600);
@@ -101,13 +87,13 @@ namespace DORRATRO.Tests
             game.Player.AddItem("item_naildrawer", 0, 0);
             game.EnterRoom();
             Board board = game.Open<Board>(977, 1127);
-            DropItemOn(game, "item_naildrawer", board);
+            game.DropItem("item_naildrawer", () => Game.Center(board));
             Assert.False(game.Player.Data.ContainsKey("board_open"));
             Assert.Contains("item_naildrawer", game.Player.Items);
 
             // vase_win is set by hand: the Vase itself is played in the close-up test.
             game.Player.Data["vase_win"] = true;
-            DropItemOn(game, "item_naildrawer", board);
+            game.DropItem("item_naildrawer", () => Game.Center(board));
             Assert.True(game.Player.Data.ContainsKey("board_open"));
             game.FramesUntil(() => board.Controlling);
             Assert.DoesNotContain("item_naildrawer", game.Player.Items);
@@ -137,7 +123,7 @@ namespace DORRATRO.Tests
             game.Player.AddItem("item_radiolamp", 0, 0);
             game.EnterRoom();
             Radio radio = game.Open<Radio>(1441, 744);
-            DropItemOn(game, "item_radiolamp", Game.Field<WindowObject>(radio, "m_radioLamp"));
+            game.DropItem("item_radiolamp", () => Game.Center(Game.Field<WindowObject>(radio, "m_radioLamp")));
             Assert.True(game.Player.Data.ContainsKey("radio_lamp_put"));
             Assert.DoesNotContain("item_radiolamp", game.Player.Items);
             game.MinimizeItemPanel();
@@ -172,7 +158,7 @@ namespace DORRATRO.Tests
             game.Tap(leverUp);
             Assert.False(game.Player.Data.ContainsKey("lever_win"));
 
-            DropItemOn(game, "item_safetyfuse", lever);
+            game.DropItem("item_safetyfuse", () => Game.Center(lever));
             Assert.True(game.Player.Data.ContainsKey("lever_fused"));
             Assert.DoesNotContain("item_safetyfuse", game.Player.Items);
             game.MinimizeItemPanel();

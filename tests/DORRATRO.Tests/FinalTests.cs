@@ -203,7 +203,7 @@ namespace DORRATRO.Tests
 
             game.Tap(Part(final, "m_sprayItem"));
             Assert.Contains("item_spray_bulb", game.Player.Items);
-            game.DropItem("item_spray_bulb", Game.Center(Part(final, "m_sprayBulb")));
+            game.DropItem("item_spray_bulb", () => Game.Center(Part(final, "m_sprayBulb")));
             Assert.True(game.Player.Data.ContainsKey("final_spray_bulb_put"));
             Assert.DoesNotContain("item_spray_bulb", game.Player.Items);
             game.MinimizeItemPanel();
@@ -265,19 +265,19 @@ namespace DORRATRO.Tests
             Assert.Contains("item_scissor_top", game.Player.Items);
 
             // The scissors are taken only when both halves are on the centre part.
-            game.DropItem("item_scissor_top", Game.Center(Part(final, "m_scissorsMakeCenter")));
+            game.DropItem("item_scissor_top", () => Game.Center(Part(final, "m_scissorsMakeCenter")));
             Assert.True(game.Player.Data.ContainsKey("final_scissors_put_top"));
             game.MinimizeItemPanel();
             game.Tap(Part(final, "m_scissorsMakeTop"));
             Assert.DoesNotContain("item_scissor", game.Player.Items);
-            game.DropItem("item_scissor_bottom", Game.Center(Part(final, "m_scissorsMakeCenter")));
+            game.DropItem("item_scissor_bottom", () => Game.Center(Part(final, "m_scissorsMakeCenter")));
             Assert.True(game.Player.Data.ContainsKey("final_scissors_put_bottom"));
             game.MinimizeItemPanel();
             game.Tap(Part(final, "m_scissorsMakeTop"), 3000);
             Assert.Contains("item_scissor", game.Player.Items);
             Assert.True(game.Player.Data.ContainsKey("final_open"));
 
-            game.DropItem("item_scissor", Game.Local(final, 970, 545), 6000);
+            game.DropItem("item_scissor", () => Game.Local(final, 970, 545), 6000);
             Assert.DoesNotContain("item_scissor", game.Player.Items);
             Assert.True(game.Player.Data.ContainsKey("game_over"));
             Assert.Null(game.Top<Final>());

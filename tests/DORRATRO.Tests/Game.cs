@@ -142,6 +142,24 @@ namespace DORRATRO.Tests
         }
 
         /// <summary>
+        /// A fresh game in the room, with the items and flags that earlier puzzles would give.
+        /// </summary>
+        public static Game InRoom(string[] items, params string[] flags)
+        {
+            Game game = new Game();
+            foreach (string item in items)
+            {
+                game.Player.AddItem(item, 0, 0);
+            }
+            foreach (string flag in flags)
+            {
+                game.Player.Data[flag] = true;
+            }
+            game.EnterRoom();
+            return game;
+        }
+
+        /// <summary>
         /// From the menu into the room, past the intro comic of a new game.
         /// </summary>
         public Scene EnterRoom()
@@ -209,9 +227,9 @@ namespace DORRATRO.Tests
 
         /// <summary>
         /// Opens the item panel when it is minimized, then drags the item out of it and drops it
-        /// on the screen point.
+        /// on the screen point, read once the panel is open (a puzzle realigns to it).
         /// </summary>
-        public void DropItem(string item, Vector2 target, int wait = 600)
+        public void DropItem(string item, Func<Vector2> target, int wait = 600)
         {
             Inventory inventory = Field<Inventory>(Controller, "m_inventory");
             if (Field<bool>(inventory, "m_minimized"))
@@ -223,7 +241,7 @@ namespace DORRATRO.Tests
                 WindowObject iconObject = (WindowObject)icon;
                 if (Field<string>(iconObject, "m_id") == item)
                 {
-                    Drag(Center(iconObject), target, wait);
+                    Drag(Center(iconObject), target(), wait);
                     return;
                 }
             }

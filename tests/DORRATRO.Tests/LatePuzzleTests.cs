@@ -16,46 +16,6 @@ namespace DORRATRO.Tests
     public class LatePuzzleTests
     {
         /// <summary>
-        /// A fresh game in the room, with the items and flags that earlier puzzles would give.
-        /// </summary>
-        private static Game EnterRoomWith(string[] items, params string[] flags)
-        {
-            Game game = new Game();
-            foreach (string item in items)
-            {
-                game.Player.AddItem(item, 0, 0);
-            }
-            foreach (string flag in flags)
-            {
-                game.Player.Data[flag] = true;
-            }
-            game.EnterRoom();
-            return game;
-        }
-
-        private static bool PanelMinimized(Game game)
-        {
-            return Game.Field<bool>(Game.Field<Inventory>(game.Controller, "m_inventory"), "m_minimized");
-        }
-
-        /// <summary>
-        /// Drops an item on a target found once the item panel is open (the puzzle realigns to the
-        /// panel), then minimizes the panel again.
-        /// </summary>
-        private static void DropOn(Game game, string item, Func<Vector2> target, int wait = 600)
-        {
-            if (PanelMinimized(game))
-            {
-                game.Key(InputKeys.ZoomM);
-            }
-            game.DropItem(item, target(), wait);
-            if (!PanelMinimized(game))
-            {
-                game.Key(InputKeys.ZoomM);
-            }
-        }
-
-        /// <summary>
         /// One finger pressed at the first point, moved through the others and lifted at the last.
         /// </summary>
         private static void Swipe(Game game, IList<Vector2> points, int wait = 400)
@@ -137,11 +97,12 @@ namespace DORRATRO.Tests
         [Fact]
         public void AquariumTheFittedMagnetFishesUpTheGear()
         {
-            Game game = EnterRoomWith(new[] { "item_magnet" });
+            Game game = Game.InRoom(new[] { "item_magnet" });
             Aquarium aquarium = game.Open<Aquarium>(1341, 1116);
             WindowObject magnet = Game.Field<WindowObject>(aquarium, "m_magnet");
             Assert.False(magnet.Visible);
-            DropOn(game, "item_magnet", () => Game.Center(magnet));
+            game.DropItem("item_magnet", () => Game.Center(magnet));
+            game.MinimizeItemPanel();
             Assert.True(magnet.Visible);
             Assert.DoesNotContain("item_magnet", game.Player.Items);
 
@@ -164,13 +125,14 @@ namespace DORRATRO.Tests
         [Fact]
         public void LampTheRazorIsTakenOnlyOnceTheLampIsFitted()
         {
-            Game game = EnterRoomWith(new[] { "item_lamp" });
+            Game game = Game.InRoom(new[] { "item_lamp" });
             Lamp lamp = game.Open<Lamp>(1219.5f, 641.5f);
             // In the dark the razor cannot be taken.
             game.Tap(Game.Field<WindowObject>(lamp, "m_razor"));
             Assert.False(game.Player.Data.ContainsKey("lamp_win"));
 
-            DropOn(game, "item_lamp", () => Game.Local(lamp, 650, 500), 1200);
+            game.DropItem("item_lamp", () => Game.Local(lamp, 650, 500), 1200);
+            game.MinimizeItemPanel();
             Assert.DoesNotContain("item_lamp", game.Player.Items);
             game.Tap(Game.Field<WindowObject>(lamp, "m_razor"));
             Assert.True(game.Player.Data.ContainsKey("lamp_win"));
@@ -180,9 +142,10 @@ namespace DORRATRO.Tests
         [Fact]
         public void ClockTheTimeSetBeforeTheGearOpensTheBoxOnceTheGearIsFitted()
         {
-            Game game = EnterRoomWith(new[] { "item_gear", "item_arrow" });
+            Game game = Game.InRoom(new[] { "item_gear", "item_arrow" });
             Clock clock = game.Open<Clock>(537, 537);
-            DropOn(game, "item_arrow", () => Game.Local(clock, 300, 300));
+            game.DropItem("item_arrow", () => Game.Local(clock, 300, 300));
+            game.MinimizeItemPanel();
             Assert.DoesNotContain("item_arrow", game.Player.Items);
 
             // The minute hand turned clockwise from 12 to 40 past; the hour hand stays at 3.
@@ -199,7 +162,8 @@ namespace DORRATRO.Tests
             Assert.Equal(40, game.Player.Data["clock_minutes"]);
             Assert.False(game.Player.Data.ContainsKey("clock_open"));
 
-            DropOn(game, "item_gear", () => Game.Center(Game.Field<WindowObject>(clock, "m_gear1")), 1200);
+            game.DropItem("item_gear", () => Game.Center(Game.Field<WindowObject>(clock, "m_gear1")), 1200);
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("clock_open"));
             game.Tap(Game.Field<WindowObject>(clock, "m_lighter"));
             Assert.True(game.Player.Data.ContainsKey("clock_win"));
@@ -209,7 +173,7 @@ namespace DORRATRO.Tests
         [Fact]
         public void SafeOpensOnFourTwoEightOnly()
         {
-            Game game = EnterRoomWith(new string[0], "tv_win", "lamp_win", "chess_win");
+            Game game = Game.InRoom(new string[0], "tv_win", "lamp_win", "chess_win");
             Safe safe = game.Open<Safe>(777, 610);
             WindowObject[] knobs = Game.Field<WindowObject[]>(safe, "m_knobs");
             int[] turns = { 4, 2, 7 };
@@ -233,9 +197,10 @@ namespace DORRATRO.Tests
         [Fact]
         public void FridgeTheLighterOnTheBurnerOpensTheDoorToTheKing()
         {
-            Game game = EnterRoomWith(new[] { "item_lighter" });
+            Game game = Game.InRoom(new[] { "item_lighter" });
             Fridge fridge = game.Open<Fridge>(1864, 744.5f);
-            DropOn(game, "item_lighter", () => Game.Center(Game.Field<WindowObject>(fridge, "m_burner")), 1600);
+            game.DropItem("item_lighter", () => Game.Center(Game.Field<WindowObject>(fridge, "m_burner")), 1600);
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("fridge_lit"));
             Assert.DoesNotContain("item_lighter", game.Player.Items);
             game.Tap(Game.Field<WindowObject>(fridge, "m_king"));
@@ -246,7 +211,7 @@ namespace DORRATRO.Tests
         [Fact]
         public void CageOpensOnlyOnceTheTvIsWonAndGivesTheMagnet()
         {
-            Game game = EnterRoomWith(new string[0]);
+            Game game = Game.InRoom(new string[0]);
             Scene scene = game.Top<Scene>();
             game.Tap(Game.Local(scene, 1031.5f, 317.5f), 600);
             Assert.Null(game.Top<Cage>());
@@ -263,9 +228,10 @@ namespace DORRATRO.Tests
         [Fact]
         public void SuitcaseTheKeyOpensItAndItsSpotThenOpensTheFinal()
         {
-            Game game = EnterRoomWith(new[] { "item_key" });
+            Game game = Game.InRoom(new[] { "item_key" });
             Suitcase suitcase = game.Open<Suitcase>(1024.5f, 844.5f);
-            DropOn(game, "item_key", () => Game.Local(suitcase, 650, 525), 2000);
+            game.DropItem("item_key", () => Game.Local(suitcase, 650, 525), 2000);
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("suitcase_win"));
             Assert.DoesNotContain("item_key", game.Player.Items);
 
@@ -277,7 +243,7 @@ namespace DORRATRO.Tests
         [Fact]
         public void PaintingOpensFromTheShownPaintingAndItsColumnsSlideByWholeCells()
         {
-            Game game = EnterRoomWith(new string[0], "painting_shown");
+            Game game = Game.InRoom(new string[0], "painting_shown");
             game.Controller.Store.AnswerPaid(true);
             Painting painting = game.Open<Painting>(1024, 600);
             object[] cells = Game.Field<object[]>(painting, "m_cells");

@@ -14,33 +14,6 @@ namespace DORRATRO.Tests
     [Collection("Game")]
     public class MiddlePuzzleTests
     {
-        /// <summary>
-        /// A fresh game holding the items, in the room.
-        /// </summary>
-        private static Game StartInRoomWith(params string[] items)
-        {
-            Game game = new Game();
-            foreach (string item in items)
-            {
-                game.Player.AddItem(item, 0, 0);
-            }
-            game.EnterRoom();
-            return game;
-        }
-
-        /// <summary>
-        /// Drops an item on the screen point, then minimizes the item panel if it stayed open, so it
-        /// takes no later touch.
-        /// </summary>
-        private static void DropAndCloseThePanel(Game game, string item, Vector2 target, int wait = 600)
-        {
-            game.DropItem(item, target, wait);
-            if (!Game.Field<bool>(Game.Field<Inventory>(game.Controller, "m_inventory"), "m_minimized"))
-            {
-                game.Key(InputKeys.ZoomM);
-            }
-        }
-
         private static Vector2 ChessCell(Chess chess, int cell)
         {
             return Game.Local(chess, new Vector2(196 + (cell % 5 + 0.5f) * 243 - 1, 48 + (cell / 5 + 0.5f) * 243 - 16));
@@ -54,9 +27,10 @@ namespace DORRATRO.Tests
         [Fact]
         public void ChessTakesTheKingThenTheWinningMovesButRefusesTheKingOnCell13()
         {
-            Game game = StartInRoomWith("item_king");
+            Game game = Game.InRoom(new[] { "item_king" });
             Chess chess = game.Open<Chess>(132, 1029);
-            DropAndCloseThePanel(game, "item_king", Game.Local(chess, new Vector2(804, 545)));
+            game.DropItem("item_king", () => Game.Local(chess, new Vector2(804, 545)));
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("chess_king_put"));
             Assert.DoesNotContain("item_king", game.Player.Items);
             game.Frames(3400);
@@ -83,20 +57,23 @@ namespace DORRATRO.Tests
         [Fact]
         public void TvTurnsOnlyWhenInsulatedPlaysTheTapeAndTheRoomOpensTheCage()
         {
-            Game game = StartInRoomWith("item_insulating_tape", "item_knob_tv", "item_videotape");
+            Game game = Game.InRoom(new[] { "item_insulating_tape", "item_knob_tv", "item_videotape" });
             Tv tv = game.Open<Tv>(679, 760);
             Vector2 knob = Game.Local(tv, new Vector2(982, 266));
-            DropAndCloseThePanel(game, "item_knob_tv", knob);
+            game.DropItem("item_knob_tv", () => knob);
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("tv_knob_used"));
             game.Tap(knob);
             Assert.False(game.Player.Data.ContainsKey("tv_knob_turned"));
 
-            DropAndCloseThePanel(game, "item_insulating_tape", Game.Local(tv, new Vector2(1206, 910)));
+            game.DropItem("item_insulating_tape", () => Game.Local(tv, new Vector2(1206, 910)));
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("tv_insulated"));
             game.Tap(knob);
             Assert.True(game.Player.Data.ContainsKey("tv_knob_turned"));
 
-            DropAndCloseThePanel(game, "item_videotape", Game.Local(tv, new Vector2(700, 500)));
+            game.DropItem("item_videotape", () => Game.Local(tv, new Vector2(700, 500)));
+            game.MinimizeItemPanel();
             game.Frames(3400);
             Assert.True(game.Player.Data.ContainsKey("tv_win"));
             Assert.Empty(game.Player.Items);
@@ -113,7 +90,7 @@ namespace DORRATRO.Tests
         [Fact]
         public void HanoiRefusesALargerFigureOnASmallerOneAndOpensOnceTheLastFigureJoinsTheStack()
         {
-            Game game = StartInRoomWith("item_hanoi_figure");
+            Game game = Game.InRoom(new[] { "item_hanoi_figure" });
             HanoiTower hanoi = game.Open<HanoiTower>(484, 904);
             IList figures = Game.Field<IList>(hanoi, "m_figures");
             HanoiMove(game, hanoi, 2, 0);
@@ -128,7 +105,8 @@ namespace DORRATRO.Tests
             }
             Assert.False(game.Player.Data.ContainsKey("hanoi_open"));
 
-            DropAndCloseThePanel(game, "item_hanoi_figure", Game.Local(hanoi, s_hanoiCells[0]));
+            game.DropItem("item_hanoi_figure", () => Game.Local(hanoi, s_hanoiCells[0]));
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("hanoi_open"));
             game.Frames(9000);
             game.Tap(Game.Local(hanoi, new Vector2(558, 236)));
@@ -144,7 +122,7 @@ namespace DORRATRO.Tests
         [Fact]
         public void ShoeShelfTakesBothShoesBalancesBySwapsAndGivesTheLamp()
         {
-            Game game = StartInRoomWith("item_shoe_01", "item_shoe_02");
+            Game game = Game.InRoom(new[] { "item_shoe_01", "item_shoe_02" });
             ShoeShelf shelf = game.Open<ShoeShelf>(241, 836);
             foreach (string item in new[] { "item_shoe_01", "item_shoe_02" })
             {
@@ -152,7 +130,8 @@ namespace DORRATRO.Tests
                 {
                     if (!shoe.Visible)
                     {
-                        DropAndCloseThePanel(game, item, Game.Center(shoe));
+                        game.DropItem(item, () => Game.Center(shoe));
+                        game.MinimizeItemPanel();
                         break;
                     }
                 }
@@ -218,9 +197,10 @@ namespace DORRATRO.Tests
         [Fact]
         public void WatchmakerCutByTheRazorFixesTilesOnlyAtTheBorderOrBesideAFixedOneAndGivesTheArrow()
         {
-            Game game = StartInRoomWith("item_razor");
+            Game game = Game.InRoom(new[] { "item_razor" });
             Watchmaker watchmaker = game.Open<Watchmaker>(420, 433);
-            DropAndCloseThePanel(game, "item_razor", Game.Local(watchmaker, new Vector2(970, 545)));
+            game.DropItem("item_razor", () => Game.Local(watchmaker, new Vector2(970, 545)));
+            game.MinimizeItemPanel();
             Assert.True(game.Player.Data.ContainsKey("watchmaker_unlocked"));
             game.Frames(1600);
 
