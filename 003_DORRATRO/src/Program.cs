@@ -19,6 +19,8 @@ namespace DORRATRO
     {
         public static void Main(string[] args)
         {
+            // The toolkit's end stops its X11 input thread, or the process outlives the window.
+            using (Toolkit.Init())
             using (GameWindow window = new GameWindow(1280, 720, GraphicsMode.Default, "DORRATRO"))
             {
                 DesktopController controller = Start(window);
