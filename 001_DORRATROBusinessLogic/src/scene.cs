@@ -300,6 +300,9 @@ namespace DORRATRO.BusinessLogic
         OpenCage();
       }
 
+      if (m_player.Data.ContainsKey("cage_win"))
+        m_cageMagnet.Visible = false;
+
       if (m_player.Data.ContainsKey("suitcase_win") && !m_player.Data.ContainsKey("suitcase_open"))
       {
         m_player.Data["suitcase_open"] = true;

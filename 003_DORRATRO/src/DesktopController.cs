@@ -219,6 +219,7 @@ namespace DORRATRO
         /// </summary>
         private class SpriteData
         {
+            public string Name;
             public string Atlas;
             public int Width;
             public int Height;
@@ -231,7 +232,7 @@ namespace DORRATRO
                 {
                     if (m_texture == null)
                     {
-                        m_texture = MakePlaceholder(Atlas + "/" + Width + "x" + Height + "/" + Frames, Width * Frames, Height, Frames);
+                        m_texture = MakePlaceholder(Name, Width * Frames, Height, Frames);
                     }
                     return m_texture;
                 }
@@ -263,9 +264,9 @@ namespace DORRATRO
             for (int i = 0; i < frames; i++)
             {
                 float shade = 1f - 0.08f * (i % 4);
-                pixels[i * 4] = (byte)((150 + (hash & 0x6f)) * shade);
-                pixels[i * 4 + 1] = (byte)((150 + ((hash >> 8) & 0x6f)) * shade);
-                pixels[i * 4 + 2] = (byte)((150 + ((hash >> 16) & 0x6f)) * shade);
+                pixels[i * 4] = (byte)((150 + (hash & 0xff) % 106) * shade);
+                pixels[i * 4 + 1] = (byte)((150 + ((hash >> 8) & 0xff) % 106) * shade);
+                pixels[i * 4 + 2] = (byte)((150 + ((hash >> 16) & 0xff) % 106) * shade);
                 pixels[i * 4 + 3] = 255;
             }
             return new Texture(width, height, true, pixels, frames, 1);
@@ -295,6 +296,7 @@ namespace DORRATRO
                 }
                 s_sprites[parts[0]] = new SpriteData
                 {
+                    Name = parts[0],
                     Atlas = resourceId,
                     Width = int.Parse(parts[1]),
                     Height = int.Parse(parts[2]),

@@ -219,10 +219,13 @@ namespace DORRATRO.Tests
             game.Player.Data["tv_win"] = true;
             game.Frames(100);
             Assert.True(game.Player.Data.ContainsKey("cage_open"));
+            WindowObject roomMagnet = Game.Field<WindowObject>(scene, "m_cageMagnet");
+            Assert.True(roomMagnet.Visible);
             Cage cage = game.Open<Cage>(1031.5f, 317.5f);
             game.Tap(Game.Field<WindowObject>(cage, "m_magnet"));
             Assert.True(game.Player.Data.ContainsKey("cage_win"));
             Assert.Contains("item_magnet", game.Player.Items);
+            Assert.False(roomMagnet.Visible);
         }
 
         [Fact]
