@@ -126,6 +126,9 @@ namespace DORRATRO.Tests
             game.DropItem("item_radiolamp", () => Game.Center(Game.Field<WindowObject>(radio, "m_radioLamp")));
             Assert.True(game.Player.Data.ContainsKey("radio_lamp_put"));
             Assert.DoesNotContain("item_radiolamp", game.Player.Items);
+            // The skip offer shows once the lamp is in, with no other input.
+            game.Frames(300);
+            Assert.True(Game.Field<WindowObject>(radio, "m_helpButton").Visible);
             game.MinimizeItemPanel();
 
             // From any start: all lines to cell 0, where a line held at the edge lets its partner

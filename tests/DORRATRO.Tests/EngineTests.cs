@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using DORRATRO.BusinessLogic;
+using ElmeTro.OpenGL;
 using ElmeTro.UI;
 using ElmeTro.Utility;
 using Xunit;
@@ -21,7 +23,7 @@ namespace DORRATRO.Tests
             private readonly WindowObjectArray m_windows = new WindowObjectArray(4);
             public int ScreenWidth { get { return 1280; } }
             public int ScreenHeight { get { return 720; } }
-            public float ScreenScale { get { return 1f; } }
+            public float ScreenScale { get; set; } = 1f;
             public float ButtonScale { get { return 1f; } }
             public bool IsSmallScreen { get { return false; } }
             public int TopPadding { get; set; }
@@ -158,6 +160,36 @@ namespace DORRATRO.Tests
             Assert.Equal(70, child.Sprite.Position.X, 3);
             Assert.Equal(220, child.Sprite.Position.Y, 3);
             Assert.Equal(90, child.Sprite.Rotation);
+        }
+
+        [Fact]
+        public void ATurnedSpriteIsHitWhereItIsDrawn()
+        {
+            // 100 x 20, turned 90 degrees about its left middle at (200, 200): drawn over x 190..210,
+            // y 200..300.
+            Texture texture = new Texture(100, 20, true, new byte[4], 1, 1);
+            Animation animation = new Animation(0, new SpriteAtlas(texture, new[] { new Rectangle(0, 0, 100, 20) }), 0, 100, 20, 0, 0);
+            GameSprite sprite = new GameSprite(new Dictionary<int, Animation> { { 0, animation } }, 0, new Vector2(200, 200));
+            sprite.PivotShift = new Vector2(0, 0.5f);
+            sprite.Rotation = 90;
+            Assert.True(sprite.HitTest(205, 280));
+            Assert.False(sprite.HitTest(280, 200));
+        }
+
+        [Fact]
+        public void AWindowInsideAnotherIsAtItsParentsScaleUnlessItSetsItsOwn()
+        {
+            Controller controller = new Controller { ScreenScale = 0.625f };
+            Window top = new Window(controller, Box(0, 0, 100, 100));
+            Window inner = new Window(controller, Box(0, 0, 10, 10));
+            Window scaled = new Window(controller, Box(0, 0, 10, 10));
+            scaled.Scale = 0.75f;
+            top.AddChild(inner);
+            top.AddChild(scaled);
+            top.Update();
+            Assert.Equal(0.625f, top.Sprite.Scale);
+            Assert.Equal(0.625f, inner.Sprite.Scale);
+            Assert.Equal(0.75f * 0.625f, scaled.Sprite.Scale, 5);
         }
 
         [Fact]

@@ -101,9 +101,17 @@ namespace DORRATRO.Tests
             Tap(Center(target), wait);
         }
 
+        /// <summary>
+        /// The middle of the sprite as drawn: turned about its position by its rotation.
+        /// </summary>
         public static Vector2 Center(WindowObject target)
         {
-            return target.Sprite.GetPoint(0.5f, 0.5f);
+            SpriteBase sprite = target.Sprite;
+            Vector2 offset = sprite.GetPoint(0.5f, 0.5f) - sprite.Position;
+            double angle = sprite.Rotation * Math.PI / 180.0;
+            float cos = (float)Math.Cos(angle);
+            float sin = (float)Math.Sin(angle);
+            return sprite.Position + new Vector2(offset.X * cos - offset.Y * sin, offset.X * sin + offset.Y * cos);
         }
 
         public void Drag(Vector2 from, Vector2 to, int wait = 400)

@@ -164,10 +164,19 @@ namespace ElmeTro.UI
             get { return new Vector2(m_animation.PivotX + m_pivotShift.X, m_animation.PivotY + m_pivotShift.Y); }
         }
 
+        /// <summary>
+        /// Tests the box as it is drawn: the point is turned back about Position by Rotation in
+        /// degrees, as GLSprite.Draw turns the quad, then tested against the unturned box.
+        /// </summary>
         public override bool HitTest(float px, float py)
         {
+            double angle = -m_rotation * Math.PI / 180.0;
+            float cos = (float)Math.Cos(angle);
+            float sin = (float)Math.Sin(angle);
+            float dx = px - m_position.X;
+            float dy = py - m_position.Y;
             Vector2 topLeft = GetPoint(0f, 0f);
-            return new RectangleF(topLeft.X, topLeft.Y, ActualSize.X, ActualSize.Y).Contains(px, py);
+            return new RectangleF(topLeft.X, topLeft.Y, ActualSize.X, ActualSize.Y).Contains(m_position.X + dx * cos - dy * sin, m_position.Y + dx * sin + dy * cos);
         }
 
         public override Vector2 GetPoint(float percentX, float percentY)

@@ -16,7 +16,7 @@ namespace ElmeTro.UI
             m_controller = controller;
             m_flags = flags;
             m_controlling = true;
-            Scale = controller.ScreenScale;
+            StartScale(controller.ScreenScale);
         }
 
         public IWindowController Controller

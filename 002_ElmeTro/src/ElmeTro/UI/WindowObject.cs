@@ -17,6 +17,7 @@ namespace ElmeTro.UI
 
         private Vector2 m_position;
         private float m_scale;
+        private bool m_scaleSet;
         private float m_rotation;
         private bool m_visible;
 
@@ -58,7 +59,20 @@ namespace ElmeTro.UI
         public float Scale
         {
             get { return m_scale; }
-            set { m_scale = value; }
+            set
+            {
+                m_scale = value;
+                m_scaleSet = true;
+            }
+        }
+
+        /// <summary>
+        /// A scale the object starts at without its code having set one; AddChild puts it back to
+        /// 1, relative to the new parent.
+        /// </summary>
+        protected void StartScale(float scale)
+        {
+            m_scale = scale;
         }
 
         public float Rotation
@@ -105,13 +119,18 @@ namespace ElmeTro.UI
         }
 
         /// <summary>
-        /// Adds a child on top of the others; a child already there moves to the top.
+        /// Adds a child on top of the others; a child already there moves to the top. A child
+        /// whose code set no scale is at 1 relative to this object.
         /// </summary>
         public virtual void AddChild(WindowObject child)
         {
             m_children.Remove(child);
             m_children.Add(child);
             child.m_parent = this;
+            if (!child.m_scaleSet)
+            {
+                child.m_scale = 1f;
+            }
         }
 
         /// <summary>
@@ -145,7 +164,7 @@ namespace ElmeTro.UI
 
         public void ScaleTo(float scale, int time, Action done = null)
         {
-            Start(ref m_scaleTo, new Tween(new[] { m_scale }, new[] { scale }, time, done, v => m_scale = v[0]));
+            Start(ref m_scaleTo, new Tween(new[] { m_scale }, new[] { scale }, time, done, v => Scale = v[0]));
         }
 
         /// <summary>
@@ -176,11 +195,10 @@ namespace ElmeTro.UI
 
         /// <summary>
         /// Advances the running tweens, pushes the screen transform into the sprite, visible or
-        /// not, and updates the sprite and the children. Returns whether anything changed.
+        /// not, and updates the sprite and the children. Returns true: the update has run.
         /// </summary>
         public virtual bool Update()
         {
-            bool changed = m_move != null || m_rotate != null || m_scaleTo != null;
             Tween move = m_move, rotate = m_rotate, scale = m_scaleTo;
             foreach (Tween tween in new[] { move, rotate, scale })
             {
@@ -193,12 +211,11 @@ namespace ElmeTro.UI
             m_sprite.Position = ActualPosition;
             m_sprite.Scale = ActualScale;
             m_sprite.Rotation = ActualRotation;
-            changed |= m_sprite.IsChanged;
             m_sprite.Update();
 
             foreach (WindowObject child in m_children.ToArray())
             {
-                changed |= child.Update();
+                child.Update();
             }
 
             // Callbacks run last, so one that starts a new tween or removes this object sees a
@@ -206,7 +223,7 @@ namespace ElmeTro.UI
             End(ref m_move, move);
             End(ref m_rotate, rotate);
             End(ref m_scaleTo, scale);
-            return changed;
+            return true;
         }
 
         /// <summary>
