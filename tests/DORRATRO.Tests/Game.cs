@@ -107,11 +107,7 @@ namespace DORRATRO.Tests
         public static Vector2 Center(WindowObject target)
         {
             SpriteBase sprite = target.Sprite;
-            Vector2 offset = sprite.GetPoint(0.5f, 0.5f) - sprite.Position;
-            double angle = sprite.Rotation * Math.PI / 180.0;
-            float cos = (float)Math.Cos(angle);
-            float sin = (float)Math.Sin(angle);
-            return sprite.Position + new Vector2(offset.X * cos - offset.Y * sin, offset.X * sin + offset.Y * cos);
+            return sprite.Position + (sprite.GetPoint(0.5f, 0.5f) - sprite.Position).Rotated(sprite.Rotation);
         }
 
         public void Drag(Vector2 from, Vector2 to, int wait = 400)

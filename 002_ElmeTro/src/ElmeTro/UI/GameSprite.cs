@@ -170,13 +170,9 @@ namespace ElmeTro.UI
         /// </summary>
         public override bool HitTest(float px, float py)
         {
-            double angle = -m_rotation * Math.PI / 180.0;
-            float cos = (float)Math.Cos(angle);
-            float sin = (float)Math.Sin(angle);
-            float dx = px - m_position.X;
-            float dy = py - m_position.Y;
+            Vector2 point = m_position + (new Vector2(px, py) - m_position).Rotated(-m_rotation);
             Vector2 topLeft = GetPoint(0f, 0f);
-            return new RectangleF(topLeft.X, topLeft.Y, ActualSize.X, ActualSize.Y).Contains(m_position.X + dx * cos - dy * sin, m_position.Y + dx * sin + dy * cos);
+            return new RectangleF(topLeft.X, topLeft.Y, ActualSize.X, ActualSize.Y).Contains(point.X, point.Y);
         }
 
         public override Vector2 GetPoint(float percentX, float percentY)

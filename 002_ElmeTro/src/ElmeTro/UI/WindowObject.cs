@@ -99,12 +99,7 @@ namespace ElmeTro.UI
                 {
                     return m_position;
                 }
-                float scale = m_parent.ActualScale;
-                double angle = m_parent.ActualRotation * Math.PI / 180.0;
-                float cos = (float)Math.Cos(angle);
-                float sin = (float)Math.Sin(angle);
-                Vector2 local = m_position * scale;
-                return m_parent.ActualPosition + new Vector2(local.X * cos - local.Y * sin, local.X * sin + local.Y * cos);
+                return m_parent.ActualPosition + (m_position * m_parent.ActualScale).Rotated(m_parent.ActualRotation);
             }
         }
 

@@ -47,14 +47,17 @@ namespace ElmeTro.UI
             m_list.Remove(window);
         }
 
+        /// <summary>
+        /// Updates every window; true when any update has run.
+        /// </summary>
         public bool Update()
         {
-            bool changed = false;
+            bool ran = false;
             foreach (WindowObject window in List)
             {
-                changed |= window.Update();
+                ran |= window.Update();
             }
-            return changed;
+            return ran;
         }
 
         public void Draw(object canvas)

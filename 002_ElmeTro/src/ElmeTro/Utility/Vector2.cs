@@ -35,6 +35,17 @@ namespace ElmeTro.Utility
             return (Math.Abs(X - other.X) + Math.Abs(Y - other.Y)) / 2f;
         }
 
+        /// <summary>
+        /// This vector turned by an angle in degrees, the way glRotatef turns a quad on the screen.
+        /// </summary>
+        public Vector2 Rotated(float degrees)
+        {
+            double angle = degrees * Math.PI / 180.0;
+            float cos = (float)Math.Cos(angle);
+            float sin = (float)Math.Sin(angle);
+            return new Vector2(X * cos - Y * sin, X * sin + Y * cos);
+        }
+
         public static Vector2 operator +(Vector2 a, Vector2 b)
         {
             return new Vector2(a.X + b.X, a.Y + b.Y);
