@@ -300,13 +300,14 @@ namespace DORRATRO.BusinessLogic
             }
             AlignItems(sceneVisible ? 300 : 0);
 
-            // After a removal auto-minimize mode re-toggles the panel 300 ms later.
+            // After a removal auto-minimize mode minimizes an open panel 300 ms later.
             if (m_autoMinimize && sceneVisible)
             {
                 ((GameController)Controller).AddAction(new SimpleAction(
                     () =>
                         {
-                            SwitchHidden(false);
+                            if (!m_minimized)
+                                SwitchHidden(false);
                         }, 300));
             }
         }

@@ -170,7 +170,7 @@ namespace DORRATRO.BusinessLogic
             {
                 ButtonObject exitButton = new ButtonObject(this, controller.CreateSprite("exit_button" + scaleShift, new Vector2(rightSideButton - screenSideW / 5, anchor - 150)))
                 {
-                    Visible = m_player.Data.ContainsKey("volatile_first_start"),
+                    Visible = m_player.Data.ContainsKey("volatile_first_start") && (bool)m_player.Data["volatile_first_start"],
                     Sprite = { PivotShift = new Vector2(0.5f, 0.5f) },
                     Scale = button_scale / Scale
                 };

@@ -231,7 +231,7 @@ namespace DORRATRO.Tests
             Assert.Equal(3, player.Version);
         }
 
-        private static byte[] Wave(short format, short channels, int rate, short blockAlign, short bits, byte[] data)
+        internal static byte[] Wave(short format, short channels, int rate, short blockAlign, short bits, byte[] data)
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
@@ -278,6 +278,41 @@ namespace DORRATRO.Tests
         {
             int channels, bits, rate, format;
             Assert.Throws<NotSupportedException>(() => GameSound.LoadWave(new MemoryStream(Wave(1, 1, 22050, 2, 16, new byte[0])), out channels, out bits, out rate, out format));
+        }
+    }
+
+    /// <summary>
+    /// The sound engine on the real OpenAL device, in the collection whose end stops it.
+    /// </summary>
+    [Collection("Game")]
+    public class SoundTests
+    {
+        [Fact]
+        public void SoundPlaysAgainAfterDeinitAndTimesMsAdpcmByItsDecodedSamples()
+        {
+            string sounds = Path.Combine(DORRATRO.DesktopController.DataPath, "sounds");
+            if (!GameSound.Valid)
+            {
+                Assert.True(GameSound.Init(sounds));
+            }
+            GameSound.Deinit();
+            Assert.True(GameSound.Init(sounds));
+            GameSound.SoundEnabled = true;
+            GameSound.MusicEnabled = true;
+            string played = null;
+            GameSound.PlayMusic("button", name => played = name);
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (played == null && DateTime.Now < end)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.Equal("button", played);
+
+            // One mono block of 256 bytes decodes to 2 + 249 * 2 = 500 16-bit samples: 62 ms at
+            // 8000 Hz.
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, EngineTests.Wave(2, 1, 8000, 256, 4, new byte[256]));
+            Assert.Equal(62, new GameSound.ALSound(file).Duration);
         }
     }
 }

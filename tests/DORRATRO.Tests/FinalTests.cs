@@ -125,12 +125,13 @@ namespace DORRATRO.Tests
         }
 
         /// <summary>
-        /// Drags a block a little over one cell, which commits one one-cell step.
+        /// Drags a block by a share of a cell: a little over one commits a one-cell step during the
+        /// drag, over half snaps it to the next cell on release.
         /// </summary>
-        private static void DragBlock(Game game, Final final, int corner, int shiftX, int shiftY)
+        private static void DragBlock(Game game, Final final, int corner, int shiftX, int shiftY, float cells = 1.3f)
         {
             Vector2 from = Game.Center(BlockAt(final, corner));
-            Vector2 cell = Game.Local(final, PipeFieldStep * 1.3f, PipeFieldStep * 1.3f) - Game.Local(final, 0, 0);
+            Vector2 cell = Game.Local(final, PipeFieldStep * cells, PipeFieldStep * cells) - Game.Local(final, 0, 0);
             game.Drag(from, from + new Vector2(cell.X * shiftX, cell.Y * shiftY), 200);
         }
 
@@ -212,19 +213,6 @@ namespace DORRATRO.Tests
             game.Tap(Part(final, "m_sprayBulbPress"));
             Assert.False(game.Player.Data.ContainsKey("final_cloud_moved"));
 
-            // A block refuses to move into another one, and takes a move to a free cell.
-            int[] corners = ReadBlockCorners(final);
-            int blocked = Enumerable.Range(0, corners.Length).First(c => corners[c] >= 0 && BlockTarget(corners, c, 0, 1) < 0 && c / PipeFieldSize + BlockHeights[corners[c]] < PipeFieldSize);
-            DragBlock(game, final, blocked, 0, 1);
-            Assert.Equal(corners, ReadBlockCorners(final));
-            foreach (int[] move in SolveBlocks(corners))
-            {
-                WindowObject block = BlockAt(final, move[0]);
-                DragBlock(game, final, move[0], move[1], move[2]);
-                Assert.Equal(move[0] + move[1] + move[2] * PipeFieldSize, Game.Field<int>(block, "m_index"));
-            }
-            Assert.Equal(0, ReadBlockCorners(final)[6]);
-
             // Pipe 1 never turns; the others turn a quarter per tap until all lie as the solution.
             WindowObject[] pipes = Game.Field<WindowObject[]>(final, "m_pipes");
             game.Tap(pipes[1]);
@@ -239,6 +227,22 @@ namespace DORRATRO.Tests
                     Assert.Equal((before + 1) % 4, Game.Field<int>(pipes[i], "m_tag"));
                 }
             }
+
+            // A block refuses to move into another one, and takes a move to a free cell; the last
+            // move, a short drag that snaps on release, wins the pipes.
+            int[] corners = ReadBlockCorners(final);
+            int blocked = Enumerable.Range(0, corners.Length).First(c => corners[c] >= 0 && BlockTarget(corners, c, 0, 1) < 0 && c / PipeFieldSize + BlockHeights[corners[c]] < PipeFieldSize);
+            DragBlock(game, final, blocked, 0, 1);
+            Assert.Equal(corners, ReadBlockCorners(final));
+            List<int[]> moves = SolveBlocks(corners);
+            for (int i = 0; i < moves.Count; i++)
+            {
+                Assert.False(game.Player.Data.ContainsKey("final_pipe_game_win"));
+                WindowObject block = BlockAt(final, moves[i][0]);
+                DragBlock(game, final, moves[i][0], moves[i][1], moves[i][2], i == moves.Count - 1 ? 0.7f : 1.3f);
+                Assert.Equal(moves[i][0] + moves[i][1] + moves[i][2] * PipeFieldSize, Game.Field<int>(block, "m_index"));
+            }
+            Assert.Equal(0, ReadBlockCorners(final)[6]);
             Assert.True(game.Player.Data.ContainsKey("final_pipe_game_win"));
 
             game.Tap(Part(final, "m_sprayBulbPress"), 1600);
@@ -276,6 +280,13 @@ namespace DORRATRO.Tests
             game.Tap(Part(final, "m_scissorsMakeTop"), 3000);
             Assert.Contains("item_scissor", game.Player.Items);
             Assert.True(game.Player.Data.ContainsKey("final_open"));
+
+            // Opened again, the unlocked suitcase shows its ropes and takes an empty-handed tap.
+            game.Key(InputKeys.BackM, 600);
+            final = game.Open<Final>(1024, 844);
+            game.Frames(300);
+            Assert.True(Part(final, "m_ropeLeft").Visible);
+            game.Tap(Game.Local(final, 970, 545));
 
             game.DropItem("item_scissor", () => Game.Local(final, 970, 545), 6000);
             Assert.DoesNotContain("item_scissor", game.Player.Items);

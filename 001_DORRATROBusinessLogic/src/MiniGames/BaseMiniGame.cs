@@ -57,11 +57,12 @@ namespace DORRATRO.BusinessLogic.MiniGames
             m_maxScale = newscale;
 
             // If the window at screen scale is taller than the space between the paddings, shrink
-            // it to fit. For example, with a screen of 800, paddings of 50 and 50 and a sprite
-            // 1000 tall, the scale becomes 700 / 1000 = 0.7.
+            // it to fit, rounded down to one decimal so the rounding below cannot grow it again.
+            // For example, with a screen of 800, paddings of 50 and 50 and a sprite 1000 tall,
+            // the scale becomes 700 / 1000 = 0.7, and with a sprite 900 tall 0.77 becomes 0.7.
             if (m_maxScale * Sprite.Size.Y > Controller.ScreenHeight - Controller.TopPadding - Controller.BottomPadding)
             {
-                m_maxScale = (Controller.ScreenHeight-Controller.TopPadding - Controller.BottomPadding) / Sprite.Size.Y;
+                m_maxScale = (float)Math.Floor((Controller.ScreenHeight-Controller.TopPadding - Controller.BottomPadding) / Sprite.Size.Y * 10) / 10.0f;
             }
 
             // The scale is rounded to one decimal, so 0.74 becomes 0.7 and 0.76 becomes 0.8.

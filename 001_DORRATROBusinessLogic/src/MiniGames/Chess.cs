@@ -395,8 +395,8 @@ namespace DORRATRO.BusinessLogic.MiniGames
         return false;
       }
 
-      // Walks from the start toward the target one sign step per axis at a time, and rejects the
-      // move if any visited cell is occupied.
+      // Walks from the start toward the target one sign step per axis at a time, each axis
+      // stopping once it reaches the target, and rejects the move if any visited cell is occupied.
       if (result)
       {
         int dx = Math.Sign(cx - prevCX);
@@ -404,8 +404,10 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
         while (cx != prevCX || cy != prevCY)
         {
-          prevCX += dx;
-          prevCY += dy;
+          if (prevCX != cx)
+            prevCX += dx;
+          if (prevCY != cy)
+            prevCY += dy;
 
           if (m_cells[prevCX + prevCY * 5] != 0)
             return false;

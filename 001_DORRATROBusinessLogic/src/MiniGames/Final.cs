@@ -221,12 +221,13 @@ namespace DORRATRO.BusinessLogic.MiniGames
             m_scissorsCutBottom.Visible = false;
             AddChild( m_scissorsCutBottom );
 
+            // The ropes show once the lid is off, as HideTop leaves them.
             m_ropeLeft = new WindowObject( this, controller.CreateSprite( "rope_1", new Vector2( 542, 475 ) ) );
-            m_ropeLeft.Visible = false;
+            m_ropeLeft.Visible = player.Data.ContainsKey( "final_open" );
             AddChild( m_ropeLeft );
 
             m_ropeRight = new WindowObject( this, controller.CreateSprite( "rope_2", new Vector2( 750, 409 ) ) );
-            m_ropeRight.Visible = false;
+            m_ropeRight.Visible = player.Data.ContainsKey( "final_open" );
             AddChild( m_ropeRight );
 
             m_scissorsCutTop = new WindowObject( this, controller.CreateSprite( "scissor_top", new Vector2( 341, 565 ) ) );
@@ -547,8 +548,8 @@ namespace DORRATRO.BusinessLogic.MiniGames
                 return true;
 
             // With empty hands, a release picks up whichever item was hit. Checks run in order, so
-            // the first hit wins.
-            if ( Player.CurrentItem == null )
+            // the first hit wins. A scene rebuilt after "final_open" has none of these items.
+            if ( Player.CurrentItem == null && m_sprayItem != null )
             {
                 if ( unpress )
                 {
@@ -642,13 +643,14 @@ namespace DORRATRO.BusinessLogic.MiniGames
                 {
                     if ( unpress )
                     {
-                        // Releasing a dragged block snaps it to the nearest cell. m_nextSound
-                        // limits the move sound to once per 500 ms.
+                        // Releasing a dragged block snaps it to the nearest cell, which may solve
+                        // the field. m_nextSound limits the move sound to once per 500 ms.
                         if ( m_pipeGameDrag != null )
                         {
                             int cell = GetPipeCell( m_pipeGameDrag );
                             MoveFigure( m_pipeGameDrag, cell, false );
                             m_pipeGameDrag = null;
+                            CheckPipeGame();
                             if ( m_nextSound < GameTime.Now )
                             {
                                 GameSound.PlaySound( "puzzle_move_02" );

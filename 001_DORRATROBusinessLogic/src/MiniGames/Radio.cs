@@ -177,8 +177,10 @@ namespace DORRATRO.BusinessLogic.MiniGames {
         /// Marks every line as solved, then goes through the normal completion path.
         /// </summary>
         protected override void OnHelp() {
-            for (int i = 0; i < this.m_lines.Length; i++)
+            for (int i = 0; i < this.m_lines.Length; i++) {
+                this.m_lines[i].MoveTo(this.m_lines[i].TargetIndex, s_moveSpeed, null);
                 this.m_lines[i].Index = this.m_lines[i].TargetIndex;
+            }
 
             this.CheckCompleted();
         }

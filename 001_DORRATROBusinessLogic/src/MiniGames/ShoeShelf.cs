@@ -154,14 +154,14 @@ namespace DORRATRO.BusinessLogic.MiniGames {
             // That keeps the layout and the targets reproducible after a reload.
             for (int i = 0; i < this.m_shoes.Length; i++) {
                 int index = this.Player.Data.ContainsKey("shoe_shelf_open") ? 0 : Utils.GetRandomInt(0, i + 1);
-                int index2 = this.Player.Data.ContainsKey("shoe_shelf_win") ? 0 : Utils.GetRandomInt(0, i + 1);
+                int index2 = this.Player.Data.ContainsKey("shoe_shelf_open") ? 0 : Utils.GetRandomInt(0, i + 1);
                 opened.Insert(index2, i);
                 reverse.Insert(index, i);
             }
             for (int i = 0; i < this.m_shoes.Length; i++) {
                 // "opened" gives each shoe's starting cell and "reverse" gives the solved layout.
-                // After a win, shoe i starts in cell 5 - i. Once open, its target is also 5 - i,
-                // so the two agree.
+                // Once open, shoe i starts in cell 5 - i and its target is also 5 - i, so the two
+                // agree.
                 int index = opened[i];
                 int index2 = reverse.IndexOf(i);
                 this.m_shoes[index] = new ShoeObject(this, ((GameController)this.Controller).CreateSprite("shoe_" + (i + 1), s_positions[index]), i, index2, index, s_weights[i]);

@@ -96,11 +96,16 @@ namespace DORRATRO.BusinessLogic.MiniGames
             m_videoCover.Sprite.PivotShift = new Vector2(0.5f, 0.5f);
             AddChild(m_videoCover);
 
-            // While sparking, the spark sound starts after 500 ms; otherwise the noise sound plays
-            // only when the noise screen is visible.
+            // While sparking, the spark sound starts after 500 ms, unless the TV was closed or
+            // insulated meanwhile; otherwise the noise sound plays only when the noise screen is
+            // visible.
             if (!Player.Data.ContainsKey("tv_insulated"))
             {
-                ((GameController)Controller).AddAction(new SimpleAction(() => { GameSound.PlaySound("tv_sparks"); }, 500));
+                ((GameController)Controller).AddAction(new SimpleAction(() =>
+                {
+                    if (Controlling && !Player.Data.ContainsKey("tv_insulated"))
+                        GameSound.PlaySound("tv_sparks");
+                }, 500));
             }
             else if (m_noise.Visible)
             {

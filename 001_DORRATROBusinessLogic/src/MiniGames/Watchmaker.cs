@@ -192,10 +192,10 @@ namespace DORRATRO.BusinessLogic.MiniGames
 					{
 						if (m_drag != null)
 						{
-							// -2 leaves the tile where it was dropped; -1 sends it back to where
-							// the drag began.
+							// -2 leaves the tile where it was dropped, no longer placed; -1 sends
+							// it back to where the drag began.
 							if (cell == -2)
-							{ }
+							{ m_drag.Put = false; }
 							else if (cell == -1)
 							{
 								m_drag.MoveTo(m_dragOrigin, s_returnSpeed, null);
@@ -204,7 +204,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 							else
 							{
 								// A tile only snaps when dropped on its own cell; a wrong cell
-								// leaves it where it was released, silently.
+								// leaves it where it was released, silently, and not placed.
 								if (cell == (m_drag.SourceX + m_drag.SourceY * s_gameWidth))
 								{
 									m_drag.MoveTo(s_positions[cell], s_putSpeed, null);
@@ -212,6 +212,8 @@ namespace DORRATRO.BusinessLogic.MiniGames
 									GameSound.PlaySound("set");
 									CheckCompleted();
 								}
+								else
+									m_drag.Put = false;
 							}
 						}
 						m_drag = null;

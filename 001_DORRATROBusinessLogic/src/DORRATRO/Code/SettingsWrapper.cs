@@ -12,7 +12,7 @@ namespace DORRATRO.Code
     public class SettingsWrapper
     {
         private string m_targetDirectory;
-        private Dictionary<string, object> m_values;
+        private Dictionary<string, object> m_values = new Dictionary<string, object>();
 
         public SettingsWrapper()
         {

@@ -35,7 +35,8 @@ namespace ElmeTro.Utility
 
         /// <summary>
         /// One list of loaded instances per name. Idle instances are reused before a file is loaded
-        /// again.
+        /// again. The game thread and the sound thread both play and stop sounds, so they take
+        /// turns on OpenAL and these lists under a lock on this dictionary.
         /// </summary>
         private static Dictionary<string, List<ALSound>> s_sound = new Dictionary<string, List<ALSound>>();
         /// <summary>
@@ -131,11 +132,13 @@ namespace ElmeTro.Utility
 
             // Null and empty both mean files are looked up relative to the working directory.
             s_path = path != null && path != "" ? path + Path.DirectorySeparatorChar : "";
-            // The delegate is created once and reused on later Init calls.
+            // The delegate is created once and reused on later Init calls. The flag that an
+            // earlier Deinit set is cleared, or the new thread would end at once.
             if (p == null)
             {
                 p = new ThreadStart(SoundThread);
             }
+            s_finished = false;
             s_thread = new Thread(p);
             s_thread.Start();
 
@@ -153,9 +156,10 @@ namespace ElmeTro.Utility
                 {
                     s_finished = true;
                 }
-                s_context.Dispose();
-                // Waits for SoundThread to finish its current pass and leave its loop.
+                // Waits for SoundThread to finish its current pass and leave its loop before the
+                // context it plays on goes.
                 s_thread.Join();
+                s_context.Dispose();
                 // Dropping the lists leaves loaded instances to their finalizers, which delete the
                 // OpenAL source and buffer.
                 s_sound.Clear();
@@ -168,41 +172,44 @@ namespace ElmeTro.Utility
         /// <param name="name">name of song to play</param>
         public static void PlayMusic(string name, Action<string> onPlayed = null)
         {
-            // Nothing plays, stops or changes while music is disabled, including PlayMusic(null).
-            if (!s_musicEnabled) { return; }
-            // Asking for the track that is already current does nothing, and passing null twice
-            // does nothing either.
-            if (s_currentMusic == name) { return; }
-
-            if (s_musicPlayer != null)
+            lock (s_sound)
             {
-                s_musicPlayer.Stop();
-            }
-            s_currentMusic = name;
+                // Nothing plays, stops or changes while music is disabled, including PlayMusic(null).
+                if (!s_musicEnabled) { return; }
+                // Asking for the track that is already current does nothing, and passing null twice
+                // does nothing either.
+                if (s_currentMusic == name) { return; }
 
-
-            if (name == null)
-            {
-                s_musicPlayer = null;
-                return;
-            }
-
-            // Tracks play unlooped. Repeating is done by the finish callback instead.
-            s_musicPlayer = ProcessSound(name, false, 1, MusicVolume, () =>
-            {
-                // Clearing the name first lets PlayMusic(name) pass the same-track check and
-                // restart the track. This callback runs on the sound thread once the duration has
-                // passed, and not at all if the track was stopped first.
-                s_currentMusic = null;
-                if (onPlayed == null)
+                if (s_musicPlayer != null)
                 {
-                    PlayMusic(name);
+                    s_musicPlayer.Stop();
                 }
-                else
+                s_currentMusic = name;
+
+
+                if (name == null)
                 {
-                    onPlayed(name);
+                    s_musicPlayer = null;
+                    return;
                 }
-            });
+
+                // Tracks play unlooped. Repeating is done by the finish callback instead.
+                s_musicPlayer = ProcessSound(name, false, 1, MusicVolume, () =>
+                {
+                    // Clearing the name first lets PlayMusic(name) pass the same-track check and
+                    // restart the track. This callback runs on the sound thread once the duration
+                    // has passed, and not at all if the track was stopped first.
+                    s_currentMusic = null;
+                    if (onPlayed == null)
+                    {
+                        PlayMusic(name);
+                    }
+                    else
+                    {
+                        onPlayed(name);
+                    }
+                });
+            }
         }
 
         /// <summary>
@@ -225,18 +232,21 @@ namespace ElmeTro.Utility
         /// </summary>
         public static void StopSound(string name)
         {
-            List<ALSound> sounds;
-            if (!s_sound.TryGetValue(name, out sounds))
+            lock (s_sound)
             {
-                sounds = new List<ALSound>();
-                s_sound[name] = sounds;
-            }
-
-            for (int i = 0; i < sounds.Count; i++)
-            {
-                if (sounds[i].Playing)
+                List<ALSound> sounds;
+                if (!s_sound.TryGetValue(name, out sounds))
                 {
-                    sounds[i].Stop();
+                    sounds = new List<ALSound>();
+                    s_sound[name] = sounds;
+                }
+
+                for (int i = 0; i < sounds.Count; i++)
+                {
+                    if (sounds[i].Playing)
+                    {
+                        sounds[i].Stop();
+                    }
                 }
             }
         }
@@ -249,58 +259,61 @@ namespace ElmeTro.Utility
         /// <param name="maxSounds">maximum number of one sound allowed to play at one time.</param>
         static ALSound ProcessSound(string name, bool loop, int maxSounds, float volume, Action onFinished)
         {
-            List<ALSound> sounds;
-            if (!s_sound.TryGetValue(name, out sounds))
+            lock (s_sound)
             {
-                sounds = new List<ALSound>();
-                s_sound[name] = sounds;
-            }
-
-            //check for existing sounds already playing
-            ALSound sound = null;
-            // If several instances are idle, the last one in the list is picked.
-            for (int i = 0; i < sounds.Count; i++)
-            {
-                if (!sounds[i].Playing)
+                List<ALSound> sounds;
+                if (!s_sound.TryGetValue(name, out sounds))
                 {
-                    sound = sounds[i];
+                    sounds = new List<ALSound>();
+                    s_sound[name] = sounds;
                 }
-            }
 
-            if (sound != null)
-            {
+                //check for existing sounds already playing
+                ALSound sound = null;
+                // If several instances are idle, the last one in the list is picked.
+                for (int i = 0; i < sounds.Count; i++)
+                {
+                    if (!sounds[i].Playing)
+                    {
+                        sound = sounds[i];
+                    }
+                }
+
+                if (sound != null)
+                {
+                    sound.Play(onFinished);
+                    return sound;
+                }
+
+                // A full list at this point means every instance is playing. With MaxSounds 3 and
+                // three copies playing, a fourth request is dropped with a log line.
+                if (sounds.Count >= maxSounds)
+                {
+                    Console.WriteLine("Already playing {0} instances of sound {1}. Skipping.", sounds.Count, name);
+                    return null;
+                }
+
+                // A missing file logs an error and returns null, and the name keeps its empty list.
+                if (File.Exists(s_path + name + ".wav"))
+                {
+                    sound = new ALSound(s_path + name + ".wav");
+                }
+                else
+                {
+                    sound = null;
+                }
+
+                if (sound == null)
+                {
+                    Console.Error.WriteLine("Failed to init sound " + name);
+                    return null;
+                }
+                // Stored now and applied as gain on each Play.
+                sound.Volume = volume;
+                sounds.Add(sound);
                 sound.Play(onFinished);
                 return sound;
             }
-
-            // A full list at this point means every instance is playing. With MaxSounds 3 and
-            // three copies playing, a fourth request is dropped with a log line.
-            if (sounds.Count >= maxSounds)
-            {
-                Console.WriteLine("Already playing {0} instances of sound {1}. Skipping.", sounds.Count, name);
-                return null;
-            }
-
-            // A missing file logs an error and returns null, and the name keeps its empty list.
-            if (File.Exists(s_path + name + ".wav"))
-            {
-                sound = new ALSound(s_path + name + ".wav");
-            }
-            else
-            {
-                sound = null;
-            }
-
-            if (sound == null)
-            {
-                Console.Error.WriteLine("Failed to init sound " + name);
-                return null;
-            }
-            // Stored now and applied as gain on each Play.
-            sound.Volume = volume;
-            sounds.Add(sound);
-            sound.Play(onFinished);
-            return sound;
         }
         //The sound thread uses a queue as a means to process the sounds to play in serial.
         //This is because we are using OpenTK.Audio.OpenAL and multiple threads cause a crash
@@ -493,10 +506,12 @@ namespace ElmeTro.Utility
                     throw new NotSupportedException("Invalid wave file");
                 }
 
-                // Format 2 is Microsoft ADPCM and is decoded to 16-bit PCM. Every other format
-                // code is returned as raw bytes. Leaving the using block also closes the stream.
+                // Format 2 is Microsoft ADPCM and is decoded to 16-bit PCM, so bits says 16. Every
+                // other format code is returned as raw bytes. Leaving the using block also closes
+                // the stream.
                 if (format == 2)
                 {
+                    bits = 16;
                     return MSADPCMToPCM.MSADPCM_TO_PCM(reader, (short)channels, (short)block_align, data_chunk_size);
                 }
                 else
@@ -523,8 +538,8 @@ namespace ElmeTro.Utility
         {
             switch (channels)
             {
-                // Any bit depth other than 8 maps to a 16-bit format, which also fits ADPCM data
-                // after decoding. Channel counts other than 1 or 2 throw.
+                // Any bit depth other than 8 maps to a 16-bit format. Channel counts other than 1
+                // or 2 throw.
                 case 1: return bits == 8 ? ALFormat.Mono8 : ALFormat.Mono16;
                 case 2: return bits == 8 ? ALFormat.Stereo8 : ALFormat.Stereo16;
                 default: throw new NotSupportedException("The specified sound format is not supported.");
