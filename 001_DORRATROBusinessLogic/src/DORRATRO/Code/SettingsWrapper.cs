@@ -43,7 +43,6 @@ namespace DORRATRO.Code
             }
 
             m_targetDirectory = targetDirectory + Path.DirectorySeparatorChar;
-            m_values = new Dictionary<string, object>();
             try
             {
                 using (var fStream = File.Open(m_targetDirectory + "settings.bin", FileMode.OpenOrCreate, FileAccess.ReadWrite)) 
