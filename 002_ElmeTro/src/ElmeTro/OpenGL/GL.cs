@@ -101,17 +101,17 @@ namespace ElmeTro.OpenGL
         private int[] m_globalTint;
         private bool m_supportPackedTextures;
 
-        public GL(int width, int heigth)
+        public GL(int width, int height)
         {
             m_globalTint = new int[] {255, 255, 255, 255};
             m_width = width;
-            m_height = heigth;
+            m_height = height;
             OpenTK.Graphics.OpenGL.GL.Viewport(0, 0, m_width, m_height);
             OpenTK.Graphics.OpenGL.GL.MatrixMode(MatrixMode.Projection);
             OpenTK.Graphics.OpenGL.GL.LoadIdentity();
             // Top at 0 and bottom at height put the origin in the upper-left corner, with y
             // growing downwards in pixels.
-            OpenTK.Graphics.OpenGL.GL.Ortho(0, width, heigth, 0, 0, 1);
+            OpenTK.Graphics.OpenGL.GL.Ortho(0, width, height, 0, 0, 1);
             OpenTK.Graphics.OpenGL.GL.Enable(EnableCap.Dither);
             OpenTK.Graphics.OpenGL.GL.Disable(EnableCap.Lighting);
             // With depth testing off, later draws cover earlier ones, so draw order alone decides
@@ -130,9 +130,9 @@ namespace ElmeTro.OpenGL
                 Console.Error.WriteLine("OpenGL initialization error: " + error);
             }
 
-            int[] temp = new int[1];
-            OpenTK.Graphics.OpenGL.GL.GetInteger(GetPName.MaxTextureSize, temp);
-            Console.WriteLine("Maximum texture size: " + temp[0]);
+            int[] maxTextureSize = new int[1];
+            OpenTK.Graphics.OpenGL.GL.GetInteger(GetPName.MaxTextureSize, maxTextureSize);
+            Console.WriteLine("Maximum texture size: " + maxTextureSize[0]);
 
             String versionInfo = OpenTK.Graphics.OpenGL.GL.GetString(OpenTK.Graphics.OpenGL.StringName.Version);
             try
@@ -234,11 +234,11 @@ namespace ElmeTro.OpenGL
                 throw new NotImplementedException("Offset for glGenTextures is not implemented!");
         }
 
-        public void glGetIntegerv(int n, int[] arrat, int offset)
+        public void glGetIntegerv(int pname, int[] data, int offset)
         {
             if (offset == 0)
             {
-                OpenTK.Graphics.OpenGL.GL.GetInteger((OpenTK.Graphics.OpenGL.GetPName) n, arrat);
+                OpenTK.Graphics.OpenGL.GL.GetInteger((OpenTK.Graphics.OpenGL.GetPName) pname, data);
             }
             else
                 throw new NotImplementedException("Offset for glGetIntegerv is not implemented!");

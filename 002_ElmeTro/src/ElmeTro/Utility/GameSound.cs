@@ -122,9 +122,9 @@ namespace ElmeTro.Utility
                 // present. That path leaves both flags false and Valid false.
                 s_context = new AudioContext();
             }
-            catch (Exception io)
+            catch (Exception e)
             {
-                Console.Error.WriteLine("Error initing sound: " + io);
+                Console.Error.WriteLine("Error initing sound: " + e);
                 s_soundEnabled = false;
                 s_musicEnabled = false;
                 return false; ;
@@ -134,19 +134,19 @@ namespace ElmeTro.Utility
             s_path = path != null && path != "" ? path + Path.DirectorySeparatorChar : "";
             // The delegate is created once and reused on later Init calls. The flag that an
             // earlier Deinit set is cleared, or the new thread would end at once.
-            if (p == null)
+            if (s_threadStart == null)
             {
-                p = new ThreadStart(SoundThread);
+                s_threadStart = new ThreadStart(SoundThread);
             }
             s_finished = false;
-            s_thread = new Thread(p);
+            s_thread = new Thread(s_threadStart);
             s_thread.Start();
 
             return true;
         }
 
         volatile static bool s_finished = false;
-        static ThreadStart p;
+        static ThreadStart s_threadStart;
 
         public static void Deinit()
         {
@@ -564,10 +564,10 @@ namespace ElmeTro.Utility
                 AL.Source(m_source, ALSourcei.Buffer, m_buffer);
                 // Counts sample frames as bytes * 8 / (channels * bits). For example, 88200 bytes
                 // of 16-bit stereo give 88200 * 8 / 32 = 22050 frames.
-                long length_in_bytes = sound_data.Length * 8 / (channels * bits_per_sample);
+                long length_in_samples = sound_data.Length * 8 / (channels * bits_per_sample);
 
                 // Gives the duration in milliseconds: 22050 frames at 22050 Hz come to 1000 ms.
-                m_duration = length_in_bytes * 1000 / sample_rate;
+                m_duration = length_in_samples * 1000 / sample_rate;
 
             }
 
@@ -736,11 +736,11 @@ namespace ElmeTro.Utility
 
                 // The whole decoded output is built in memory. ToArray still works after the
                 // stream is closed.
-                MemoryStream m = new MemoryStream();
-                BinaryWriter Result = new BinaryWriter(m);
+                MemoryStream output = new MemoryStream();
+                BinaryWriter Result = new BinaryWriter(output);
 
                 long start = Source.BaseStream.Position;
-                long length = (long)size;
+                long length = size;
 
                 // Mono channel handling
                 if (numChannels == 1)
@@ -833,13 +833,13 @@ namespace ElmeTro.Utility
                     // Other channel counts return null instead of throwing.
                     Console.WriteLine("MSADPCM WAVEDATA IS NOT MONO OR STEREO!");
                     Result.Close();
-                    m.Close();
+                    output.Close();
                     return null;
                 }
 
                 Result.Close();
-                m.Close();
-                return m.ToArray();
+                output.Close();
+                return output.ToArray();
             }
         }
     }
