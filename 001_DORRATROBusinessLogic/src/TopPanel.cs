@@ -65,8 +65,7 @@ namespace DORRATRO.BusinessLogic
 
 		public override bool Touch(float x, float y, bool press, bool unpress, int pointer)
 		{
-			bool result = base.Touch(x, y, press, unpress, pointer);
-			if (result)
+			if (base.Touch(x, y, press, unpress, pointer))
 			{
 				return true;
 			}

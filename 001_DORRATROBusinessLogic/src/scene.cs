@@ -228,8 +228,7 @@ namespace DORRATRO.BusinessLogic
     {
       // Child tap zones are checked first, so a mini-game zone that overlaps the painting or
       // medallion takes the tap.
-      Boolean result = base.Touch(x, y, press, unpress, pointer);
-      if (result)
+      if (base.Touch(x, y, press, unpress, pointer))
         return true;
 
       // The painting opens only after it has been lowered. Before that it is ignored even when

@@ -30,8 +30,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
         }
         public override bool Touch(float x, float y, bool press, bool unpress, int pointer)
         {
-            bool result = base.Touch(x, y, press, unpress, pointer);
-            if (result)
+            if (base.Touch(x, y, press, unpress, pointer))
                 return true;
             if (Player.Data.ContainsKey(m_name + "_win"))
                 return false;

@@ -88,8 +88,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
 		public override bool Touch(float x, float y, bool press, bool unpress, int pointer)
 		{
-			bool v = base.Touch(x, y, press, unpress, pointer);
-			if(v)
+			if(base.Touch(x, y, press, unpress, pointer))
 			{	
 				return true;
 			}

@@ -543,8 +543,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
         {
             // Child objects get the touch first. Anything they handle is not seen by the puzzle
             // logic below.
-            bool result = base.Touch( x, y, press, unpress, pointer );
-            if ( result )
+            if ( base.Touch( x, y, press, unpress, pointer ) )
                 return true;
 
             // With empty hands, a release picks up whichever item was hit. Checks run in order, so

@@ -50,8 +50,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
 		public override bool Touch(float x, float y, bool press, bool unpress, int pointer)
 		{
-			var touch = base.Touch(x, y, press, unpress, pointer);
-			if (touch)
+			if (base.Touch(x, y, press, unpress, pointer))
 				return true;
 
 			if (Player.Data.ContainsKey("lamp_win"))

@@ -191,8 +191,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
         /// lamp slot counts. After that, tuning needs an empty hand.
         /// </summary>
         public override bool Touch(float x, float y, bool press, bool unpress, int pointer) {
-            bool handled = base.Touch(x, y, press, unpress, pointer);
-            if (handled)
+            if (base.Touch(x, y, press, unpress, pointer))
                 return true;
 
             if (this.Player.Data.ContainsKey("radio_win"))

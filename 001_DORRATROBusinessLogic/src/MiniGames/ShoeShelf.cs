@@ -217,8 +217,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
         /// balanced, only the lamp responds. Otherwise the touch drives a drag.
         /// </summary>
         public override bool Touch(float x, float y, bool press, bool unpress, int pointer) {
-            bool handled = base.Touch(x, y, press, unpress, pointer);
-            if (handled)
+            if (base.Touch(x, y, press, unpress, pointer))
                 return true;
 
             if (this.Player.Data.ContainsKey("shoe_shelf_win"))
