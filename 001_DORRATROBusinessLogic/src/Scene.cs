@@ -186,8 +186,7 @@ namespace DORRATRO.BusinessLogic
 
         // The background sprite is created after registration because it depends on the "scene"
         // atlas.
-        Scene scene = new Scene(controller, player, controller.CreateSprite("background", new Vector2(0, 0)));
-        return scene;
+        return new Scene(controller, player, controller.CreateSprite("background", new Vector2(0, 0)));
     }
 
     public PlayerBase Player
