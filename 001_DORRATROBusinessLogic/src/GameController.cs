@@ -37,7 +37,7 @@ namespace DORRATRO.BusinessLogic
         public abstract void UpdateUI();
         public abstract SpriteBase CreateSprite(string id, Vector2 position);
         public abstract void RegisterSpriteSubdivision(string id, int sourceAnimationId, int sourceFrame, int animationId,
-            int width, int height);
+            int columns, int rows);
 
         public abstract void RegisterSpriteTemplate(string id, float scale = 1, float collisionX = 0, float collisionY = 0, int detail = 0);
 
@@ -223,8 +223,7 @@ namespace DORRATRO.BusinessLogic
                     return true;
                 }
                 // A window that refused the touch but was hit still blocks the ones beneath.
-                bool hit = m_windows[i].Sprite.HitTest(x, y);
-                if (hit)
+                if (m_windows[i].Sprite.HitTest(x, y))
                 {
                     break;
                 }

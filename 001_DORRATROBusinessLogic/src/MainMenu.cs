@@ -103,7 +103,7 @@ namespace DORRATRO.BusinessLogic
                 AddChild(decoration);
 
             // play button
-            string scaleShift = string.Empty;
+            string sizeSuffix = string.Empty;
             float button_scale;
             if (Controller.IsSmallScreen)
                 button_scale = Controller.ScreenWidth / Sprite.Size.X;
@@ -113,12 +113,12 @@ namespace DORRATRO.BusinessLogic
             if (button_scale < 0.275f)
             {
                 button_scale = 1f;
-                scaleShift = "_quarter";
+                sizeSuffix = "_quarter";
             }
             else if (button_scale < 0.55f)
             {
                 button_scale = 1f;
-                scaleShift = "_half";
+                sizeSuffix = "_half";
             }
             else if (button_scale < 1.1f)
                 button_scale = 1f;
@@ -136,7 +136,7 @@ namespace DORRATRO.BusinessLogic
             AddChild(new ElmeTro.UI.WindowObject(this, controller.CreateSprite("play_button_shadow", new Vector2(Sprite.Size.X / 2, anchor))) { Sprite = { PivotShift = new Vector2(0.5f, 1.15f) } });
             // Dividing by the window Scale cancels the backdrop scaling, so the button size
             // follows button_scale in screen terms.
-            m_playButton = new ButtonObject(this, controller.CreateSprite("play_button" + scaleShift, new Vector2(Sprite.Size.X / 2, anchor))) { Sprite = { PivotShift = new Vector2(0.5f, 1.15f) }, Scale = button_scale / Scale };
+            m_playButton = new ButtonObject(this, controller.CreateSprite("play_button" + sizeSuffix, new Vector2(Sprite.Size.X / 2, anchor))) { Sprite = { PivotShift = new Vector2(0.5f, 1.15f) }, Scale = button_scale / Scale };
             m_playButton.OnPress += HandlePlayPress;
             AddChild(m_playButton);
 
@@ -144,7 +144,7 @@ namespace DORRATRO.BusinessLogic
             {
                 // Placed one fifth of the visible width in from the left edge, mirroring the
                 // restore and exit slot on the right.
-                m_resetbutton = new ButtonObject(this, controller.CreateSprite("reset_button" + scaleShift, new Vector2(leftSideButton + screenSideW/5, anchor - 150)))
+                m_resetbutton = new ButtonObject(this, controller.CreateSprite("reset_button" + sizeSuffix, new Vector2(leftSideButton + screenSideW/5, anchor - 150)))
                 {
                     Sprite = { PivotShift = new Vector2(0.5f, 0.5f) },
                     Scale = button_scale / Scale,
@@ -157,7 +157,7 @@ namespace DORRATRO.BusinessLogic
             // set.
             if (m_player.Data.ContainsKey("system_restore") && (bool)m_player.Data["system_restore"])
             {
-                ButtonObject restoreButton = new ButtonObject(this, controller.CreateSprite("restore_button" + scaleShift, new Vector2(rightSideButton - screenSideW / 5, anchor - 150)))
+                ButtonObject restoreButton = new ButtonObject(this, controller.CreateSprite("restore_button" + sizeSuffix, new Vector2(rightSideButton - screenSideW / 5, anchor - 150)))
                 {
                     Visible = m_player.Data.ContainsKey("volatile_first_start") && (bool)m_player.Data["volatile_first_start"],
                     Sprite = { PivotShift = new Vector2(0.5f, 0.5f) },
@@ -168,7 +168,7 @@ namespace DORRATRO.BusinessLogic
             }
             else if (m_player.Data.ContainsKey("system_exit") && (bool)m_player.Data["system_exit"])
             {
-                ButtonObject exitButton = new ButtonObject(this, controller.CreateSprite("exit_button" + scaleShift, new Vector2(rightSideButton - screenSideW / 5, anchor - 150)))
+                ButtonObject exitButton = new ButtonObject(this, controller.CreateSprite("exit_button" + sizeSuffix, new Vector2(rightSideButton - screenSideW / 5, anchor - 150)))
                 {
                     Visible = m_player.Data.ContainsKey("volatile_first_start") && (bool)m_player.Data["volatile_first_start"],
                     Sprite = { PivotShift = new Vector2(0.5f, 0.5f) },
@@ -179,7 +179,7 @@ namespace DORRATRO.BusinessLogic
             }
 
             // sound setup
-            m_soundEnabledButton = new ButtonObject(this, controller.CreateSprite("sound_button_enabled" + scaleShift, new Vector2(rightSideButton - 100, anchor - 152)))
+            m_soundEnabledButton = new ButtonObject(this, controller.CreateSprite("sound_button_enabled" + sizeSuffix, new Vector2(rightSideButton - 100, anchor - 152)))
             {
                 // Sound counts as on when "volatile_sound" has never been stored.
                 Visible = (!m_player.Data.ContainsKey("volatile_sound") || (bool)m_player.Data["volatile_sound"] == true),
@@ -188,7 +188,7 @@ namespace DORRATRO.BusinessLogic
             };
             m_soundEnabledButton.OnPress += HandleSoundPress;
             AddChild(m_soundEnabledButton);
-            m_soundDisabledButton = new ButtonObject(this, controller.CreateSprite("sound_button_disabled" + scaleShift, new Vector2(rightSideButton - 100, anchor - 152)))
+            m_soundDisabledButton = new ButtonObject(this, controller.CreateSprite("sound_button_disabled" + sizeSuffix, new Vector2(rightSideButton - 100, anchor - 152)))
             {
                 // Exactly one of the two sound buttons is visible. HandleSoundPress keeps them
                 // opposite.
@@ -200,7 +200,7 @@ namespace DORRATRO.BusinessLogic
             AddChild(m_soundDisabledButton);
 
             // social media setup
-            ButtonObject facebookButton = new ButtonObject(this, controller.CreateSprite("facebook_button" + scaleShift, new Vector2(leftSideButton + 100, anchor - 152)))
+            ButtonObject facebookButton = new ButtonObject(this, controller.CreateSprite("facebook_button" + sizeSuffix, new Vector2(leftSideButton + 100, anchor - 152)))
             {
                 Sprite = { PivotShift = new Vector2(0.5f, 0.5f) },
                 Scale = button_scale / Scale
@@ -248,7 +248,7 @@ namespace DORRATRO.BusinessLogic
 
         #region handlers
 
-        void HandlePlayPress(ButtonObject t)
+        void HandlePlayPress(ButtonObject button)
         {
             ShowScene(this);
             // The menu, now above the scene, fades out with input off and then leaves.
@@ -269,12 +269,12 @@ namespace DORRATRO.BusinessLogic
             }
         }
 
-        void HandleResetPress(ButtonObject t)
+        void HandleResetPress(ButtonObject button)
         {
             ((GameController)Controller).AddAction(new SimpleAction(() =>
             {
                 GameDialog dialog = new GameDialog((GameController)Controller, m_player, "reset", "continue_button");
-                dialog.OnClick += (object e, EventArgs y) =>
+                dialog.OnClick += (object sender, EventArgs e) =>
                 {
                     // Progress is cleared only when the dialog's button is clicked, not when the
                     // dialog is dismissed in another way.
@@ -284,7 +284,7 @@ namespace DORRATRO.BusinessLogic
             }, 1));
         }
         
-        void HandleSoundPress(ButtonObject t)
+        void HandleSoundPress(ButtonObject button)
         {
             // Music always follows the sound toggle.
             GameSound.SoundEnabled = !GameSound.SoundEnabled;
@@ -302,18 +302,18 @@ namespace DORRATRO.BusinessLogic
             m_player.Data["volatile_music"] = GameSound.MusicEnabled;
         }
         
-        void HandleFacebookPress(ButtonObject t)
+        void HandleFacebookPress(ButtonObject button)
         {
             // This only sets a flag. Something else polls it to open the page.
             m_player.Data["goto_facebook"] = true;
         }
 
-        void HandleRestorePress(ButtonObject t)
+        void HandleRestorePress(ButtonObject button)
         {
             ((GameController)Controller).AddAction(new SimpleAction(() =>
             {
                 GameDialog dialog = new GameDialog((GameController)Controller, m_player, "restore", "continue_button");
-                dialog.OnClick += (object e, EventArgs y) =>
+                dialog.OnClick += (object sender, EventArgs e) =>
                 {
                     ((GameController)Controller).MakePurchase("restore", null);
                 };
@@ -321,7 +321,7 @@ namespace DORRATRO.BusinessLogic
             }, 1));
         }
 
-        void HandleExitPress(ButtonObject t)
+        void HandleExitPress(ButtonObject button)
         {
             // This only sets a flag for the controller side to act on.
             m_player.Data["exit"] = true;
@@ -355,14 +355,14 @@ namespace DORRATRO.BusinessLogic
                 MoveEyes();
 
             // rotate decorations
-            for (int state = 0; state < m_decorations.Length; ++state)
+            for (int i = 0; i < m_decorations.Length; ++i)
             {
                 // The swing is a sine wave over time/400 ms, with a period of about 2513 ms.
                 // RotateShift offsets the phase so the decorations don't swing in sync. The
                 // amplitude is 0.3 rad.
-                float rotation = (float)Math.Sin((GameTime.Now / 400f + m_decorations[state].RotateShift)) * 0.3f;
+                float rotation = (float)Math.Sin((GameTime.Now / 400f + m_decorations[i].RotateShift)) * 0.3f;
                 // Multiplying by Scale makes larger decorations swing wider.
-                m_decorations[state].Rotation = rotation * m_decorations[state].Scale;
+                m_decorations[i].Rotation = rotation * m_decorations[i].Scale;
             }
 
             return base.Update();
@@ -455,7 +455,7 @@ namespace DORRATRO.BusinessLogic
 
                 ElmeTro.Utility.Vector2 shift = new Vector2(0, 0);
                 Scale = scale;
-                for (int state = 0; state < split; ++state)
+                for (int i = 0; i < split; ++i)
                 {
                     ElmeTro.UI.WindowObject window = new ElmeTro.UI.WindowObject(this, ((GameController)controller).CreateSprite(spriteName, new Vector2(0, 0)));
                     // A negative pivot pushes each segment downward from the window's origin.

@@ -39,7 +39,7 @@ namespace DORRATRO.BusinessLogic
 		public PlayerBase()
 		{
 			m_data = new ObservableDictionary<string, object>();
-			((ObservableDictionary<string, object>)m_data).CollectionChanged += PlayerBase_CollectionAltered;
+			((ObservableDictionary<string, object>)m_data).CollectionChanged += PlayerBase_CollectionChanged;
 			m_items = new List<string>();
 		}
 
@@ -84,16 +84,16 @@ namespace DORRATRO.BusinessLogic
 			// Keys with the "volatile_" or "system_" prefix survive Clear; everything else is
 			// progress and is wiped. They are copied out first because the dictionary cannot be
 			// changed while it is enumerated.
-			List<KeyValuePair<string, object>> record = new List<KeyValuePair<string, object>>();
+			List<KeyValuePair<string, object>> kept = new List<KeyValuePair<string, object>>();
 			foreach (KeyValuePair<string, object> rec in m_data)
 			{
 				if (rec.Key.StartsWith("volatile_") || rec.Key.StartsWith("system_"))
 				{
-					record.Add(rec);
+					kept.Add(rec);
 				}
 			}
 			m_data.Clear();
-			foreach (var rec in record)
+			foreach (var rec in kept)
 			{
 				m_data.Add(rec);
 			}
@@ -114,7 +114,7 @@ namespace DORRATRO.BusinessLogic
 		/// Raised by the observable dictionary on any add, set or remove, so every Data change
 		/// bumps Version.
 		/// </summary>
-		private void PlayerBase_CollectionAltered(object sender, EventArgs e)
+		private void PlayerBase_CollectionChanged(object sender, EventArgs e)
 		{
 			++m_version;
 		}

@@ -50,7 +50,7 @@ namespace DORRATRO.BusinessLogic
 			m_buttonVisible = true;
         }
 
-		public void HandleOnPress(ButtonObject t)
+		public void HandleOnPress(ButtonObject button)
 		{
 			// Closes only the first Scene in the window list.
 			for (int i = 0; i < Controller.Windows.Count; i++)

@@ -326,10 +326,10 @@ namespace DORRATRO
         }
 
         /// <summary>
-        /// Cuts one frame of a sprite's animation into width x height equal cells, row by row, as
+        /// Cuts one frame of a sprite's animation into columns x rows equal cells, row by row, as
         /// the frames of a new animation that does not play.
         /// </summary>
-        public override void RegisterSpriteSubdivision(string id, int sourceAnimationId, int sourceFrame, int animationId, int width, int height)
+        public override void RegisterSpriteSubdivision(string id, int sourceAnimationId, int sourceFrame, int animationId, int columns, int rows)
         {
             Dictionary<int, Animation> template = Template(id);
             if (template == null || !template.ContainsKey(sourceAnimationId))
@@ -339,12 +339,12 @@ namespace DORRATRO
             }
             Animation source = template[sourceAnimationId];
             GLSprite frame = source.Frames[sourceFrame].Sprite;
-            int cellWidth = source.Width / width;
-            int cellHeight = source.Height / height;
-            Rectangle[] cells = new Rectangle[width * height];
+            int cellWidth = source.Width / columns;
+            int cellHeight = source.Height / rows;
+            Rectangle[] cells = new Rectangle[columns * rows];
             for (int i = 0; i < cells.Length; i++)
             {
-                cells[i] = new Rectangle(frame.DrawFrame[0] + (i % width) * cellWidth, frame.DrawFrame[1] + frame.DrawFrame[3] + (i / width) * cellHeight, cellWidth, cellHeight);
+                cells[i] = new Rectangle(frame.DrawFrame[0] + (i % columns) * cellWidth, frame.DrawFrame[1] + frame.DrawFrame[3] + (i / columns) * cellHeight, cellWidth, cellHeight);
             }
             s_templates[id] = template;
             template[animationId] = MakeAnimation(animationId, frame.Texture, cells, 0, cellWidth, cellHeight, 0, 0);

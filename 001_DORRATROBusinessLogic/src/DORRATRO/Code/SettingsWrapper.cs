@@ -50,8 +50,8 @@ namespace DORRATRO.Code
                     if(fStream.Length > 0)
                     {
                         var formatter = new BinaryFormatter();
-                        var obj = (Dictionary<string, object>)(formatter.Deserialize(fStream));
-                        foreach (var kvp in obj)
+                        var stored = (Dictionary<string, object>)(formatter.Deserialize(fStream));
+                        foreach (var kvp in stored)
                         {
                             m_values[kvp.Key] = kvp.Value;
                         }
