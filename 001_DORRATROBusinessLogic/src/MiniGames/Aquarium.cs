@@ -28,8 +28,8 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		private readonly static int[] s_fishesSize =
 			{ 360, 320, 300, 340, 320, 360, 320, 300, 340, 320 };
 
-		private readonly static int s_magnetDownSpeed = 3000;
-		private readonly static int s_magnetUpSpeed = 4000;
+		private readonly static int s_magnetDownDuration = 3000;
+		private readonly static int s_magnetUpDuration = 4000;
 
 		private readonly static float s_gearDropSpeed = 0.5f;
 		private readonly static float s_gearRotateSpeed = 0.1f;
@@ -76,7 +76,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			{
 				var update = base.Update();
 
-				var visible = false;
+				var anyOutside = false;
 				foreach (var child in Children)
 				{
 					// The bounds are screen units, so they are divided by the layer scale to
@@ -85,10 +85,10 @@ namespace DORRATRO.BusinessLogic.MiniGames
 						Position.X + child.Position.X < 1899 / Parent.Scale;
 					if (!child.Visible)
 					{
-						visible = true;
+						anyOutside = true;
 					}
 				}
-				Visible = !visible;
+				Visible = !anyOutside;
 				if (Visible)
 				{
 					foreach (var child in Children)
@@ -307,9 +307,8 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			{
 				if (child is FishObject)
 				{
-					var baseFish = child as WindowObject;
-					if (baseFish.Position.Y > (row - 2) * 50)
-						if (baseFish.Position.Y < (row + 2) * 50)
+					if (child.Position.Y > (row - 2) * 50)
+						if (child.Position.Y < (row + 2) * 50)
 							return;
 				}
 			}
@@ -388,20 +387,20 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
 					// The gear is thrown along the fish's direction, e.g. an impulse of 0.2 moves
 					// it 100 units, clamped to 200..1680, and it falls back to the floor.
-					var tp = m_gear.Position.X + fish.Impulse * 500;
-					if (tp < 200)
-						tp = 200;
-					if (tp > 1680)
-						tp = 1680;
-					var target = new Vector2(tp, 985);
+					var targetX = m_gear.Position.X + fish.Impulse * 500;
+					if (targetX < 200)
+						targetX = 200;
+					if (targetX > 1680)
+						targetX = 1680;
+					var target = new Vector2(targetX, 985);
 					var distance = target.Distance(m_gear.Position);
 					// Duration in ms for falling at 0.5 units per ms.
-					var speed = (int)(distance / s_gearDropSpeed);
-					m_gear.Move(target, speed, () =>
+					var duration = (int)(distance / s_gearDropSpeed);
+					m_gear.Move(target, duration, () =>
 						{
 							CreateBubbles(target);
 						});
-					m_gear.Rotate(m_gear.Rotation + s_gearRotateSpeed * Math.Sign(fish.Impulse) * speed, speed, null);
+					m_gear.Rotate(m_gear.Rotation + s_gearRotateSpeed * Math.Sign(fish.Impulse) * duration, duration, null);
 					GameSound.PlaySound("error");
 				}
 			}
@@ -422,12 +421,10 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				{
 					if (child is FishObject)
 					{
-						var child1 = child as WindowObject;
-						var start = child1.Position;
 						// Fish centre in layer units, then scaled into the same space as the gear
 						// position.
-						var center = new Vector2(start.X + child1.Sprite.Size.X / 2, child1.Position.Y + child1.Sprite.Size.Y / 2);
-						center *= child1.Parent.Scale;
+						var center = new Vector2(child.Position.X + child.Sprite.Size.X / 2, child.Position.Y + child.Sprite.Size.Y / 2);
+						center *= child.Parent.Scale;
 						if (center.Distance(gearPos) < 200)
 						{
 							fish = (FishObject)child;
@@ -447,12 +444,12 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			// Fish on the layers are hidden along with their slices after the base removal.
 			foreach (var layer in m_layers)
 			{
-				foreach (var child1 in layer.Children)
+				foreach (var layerChild in layer.Children)
 				{
-					if (child1 is FishObject)
+					if (layerChild is FishObject)
 					{
-						child1.Visible = false;
-						foreach (var child in ((FishObject)child1).Children)
+						layerChild.Visible = false;
+						foreach (var child in layerChild.Children)
 						{
 							child.Visible = false;
 						}
@@ -564,7 +561,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		private void StartMagnetMove()
 		{
 			m_magnetMove = true;
-			m_magnet.Move(new Vector2(m_magnet.Position.X, 790), s_magnetDownSpeed, StartMagnetReturn);
+			m_magnet.Move(new Vector2(m_magnet.Position.X, 790), s_magnetDownDuration, StartMagnetReturn);
 			GameSound.PlaySound("magnet_water");
 		}
 
@@ -574,10 +571,9 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		/// </summary>
 		private void StartMagnetReturn()
 		{
-			m_magnet.Move(new Vector2(m_magnet.Position.X, 20), s_magnetUpSpeed, EndMagnetReturn);
+			m_magnet.Move(new Vector2(m_magnet.Position.X, 20), s_magnetUpDuration, EndMagnetReturn);
 			m_gearShift = m_magnet.Position.X - m_gear.Position.X;
-			var gearPos = m_gear.Position;
-			if (gearPos.Distance(m_magnet.Position + new Vector2(0, 110)) < 100)
+			if (m_gear.Position.Distance(m_magnet.Position + new Vector2(0, 110)) < 100)
 			{
 				m_gearHooked = true;
 				CreateBubbles(m_gear.Position);
@@ -587,7 +583,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 					m_gearShift = Math.Sign(m_gearShift) * Math.Min(Math.Abs(m_gearShift), 70);
 					m_gear.Position = new Vector2(m_magnet.Position.X - m_gearShift, m_gear.Position.Y);
 				}
-				m_gear.Move(new Vector2(m_gear.Position.X, 205), s_magnetUpSpeed);
+				m_gear.Move(new Vector2(m_gear.Position.X, 205), s_magnetUpDuration);
 				GameSound.PlaySound("magnet_gear");
 			}
 		}

@@ -25,8 +25,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
         {
             m_lastUpdate = GameTime.Now;
             Scale = Controller.ScreenHeight / Sprite.Size.Y;
-            var size = Sprite.Size;
-            if (size.X * Scale < Controller.ScreenWidth)
+            if (Sprite.Size.X * Scale < Controller.ScreenWidth)
                 Scale = Controller.ScreenWidth / Sprite.Size.X;
             Position = new Vector2((Controller.ScreenWidth - Sprite.Size.X * Scale) / 2, Controller.ScreenHeight - Sprite.Size.Y * Scale);
 

@@ -140,9 +140,9 @@ namespace DORRATRO.BusinessLogic.MiniGames
             // Adding a help button
             if (Player.Data.ContainsKey("system_purchases") && (bool)Player.Data["system_purchases"] && ((Flags & WindowFlags.ShowHelpButton) == WindowFlags.ShowHelpButton))
             {
-                var lockButtonInfo = controller.CreateSprite("help_button" + buttonSuffix,
+                var helpButtonSprite = controller.CreateSprite("help_button" + buttonSuffix,
                     new Vector2(72, 46));
-                m_helpButton = new ButtonObject(this, lockButtonInfo);
+                m_helpButton = new ButtonObject(this, helpButtonSprite);
                 m_helpButton.Sprite.PivotShift = new Vector2(0.5f, 0.5f);
                 m_helpButton.Scale = btnScale / m_maxScale;
                 // The help call is queued as an action instead of being run inside the press

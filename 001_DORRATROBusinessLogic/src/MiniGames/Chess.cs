@@ -47,23 +47,23 @@ namespace DORRATRO.BusinessLogic.MiniGames
           SpriteBase sprite = controller.CreateSprite(s_chessSmall[val], m_boardStart + s_positions[i]);
           sprite.PivotShift = new Vector2(0.5f, 0.5f);
 
-          ChessObject obj = new ChessObject(this, sprite, val, i, val >= 7);
+          ChessObject piece = new ChessObject(this, sprite, val, i, val >= 7);
 
           // The black king is always visible. Every other piece stays hidden until the king item
           // is placed.
           if (val == 6)
           {
-            m_blackKing = obj;
+            m_blackKing = piece;
           }
           else
           {
-            obj.Visible = Player.Data.ContainsKey("chess_king_put");
+            piece.Visible = Player.Data.ContainsKey("chess_king_put");
 
             if (val == 12)
-              m_whiteKing = obj;
+              m_whiteKing = piece;
           }
 
-          AddChild(obj);
+          AddChild(piece);
         }
       }
     }
