@@ -173,7 +173,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
                 get { return m_type; }
             }
 
-            public int SourceInder
+            public int SourceIndex
             {
                 get { return m_sourceIndex; }
             }
@@ -523,7 +523,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
         /// </summary>
         private int GetPipeCell( PipeGameObject figure )
         {
-            Vector2 pos = ( figure.Position - s_pipeGameStart ) / (float)s_pipeGameStep;
+            Vector2 pos = ( figure.Position - s_pipeGameStart ) / s_pipeGameStep;
             var curSize = s_pipeGameFigures[figure.Type];
             int x = (int)Math.Round( pos.X );
             int y = (int)Math.Round( pos.Y );
@@ -800,8 +800,8 @@ namespace DORRATRO.BusinessLogic.MiniGames
                             MoveCoin( m_coinGameDrag, m_coinGameDrag.Tag, s_dropReturnSpeed );
                         }
                         m_coinGameDrag = null;
-                        foreach ( var coin in m_coinsSelection )
-                            coin.Remove();
+                        foreach ( var marker in m_coinsSelection )
+                            marker.Remove();
 
                         m_coinsSelection.Clear();
                         return true;
@@ -820,10 +820,10 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
                                 if ( CanSwapCoins( cell, i ) )
                                 {
-                                    var dst = new WindowObject( this, ( (GameController)Controller ).CreateSprite( "ring_yes", m_coins[i].Position ) );
-                                    dst.Sprite.PivotShift = new Vector2( 0.5f, 0.5f );
-                                    AddChild( dst );
-                                    m_coinsSelection.Add( dst );
+                                    var marker = new WindowObject( this, ( (GameController)Controller ).CreateSprite( "ring_yes", m_coins[i].Position ) );
+                                    marker.Sprite.PivotShift = new Vector2( 0.5f, 0.5f );
+                                    AddChild( marker );
+                                    m_coinsSelection.Add( marker );
                                 }
                             }
                             AddChild( m_coinGameDrag );

@@ -63,14 +63,14 @@ namespace DORRATRO.BusinessLogic.MiniGames
             /// </summary>
             public void MoveTo(int cell, int speed, Action callback)
             {
-                Vector2 newPostion = s_positions[cell];
+                Vector2 newPosition = s_positions[cell];
                 if (speed != 0)
                 {
-                    Move(newPostion, (int)(newPostion.Distance(Position) / speed), callback);
+                    Move(newPosition, (int)(newPosition.Distance(Position) / speed), callback);
                 }
                 else
                 {
-                    Position = newPostion;
+                    Position = newPosition;
                 }
             }
         }
