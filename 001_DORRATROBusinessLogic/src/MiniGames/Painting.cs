@@ -69,16 +69,14 @@ namespace DORRATRO.BusinessLogic.MiniGames
 					m_cellWidth = (int) (s_boardSize.X / m_gameWidth);
 					m_cellHeight = (int) (s_boardSize.Y / m_gameHeight);
 
-					// Here x walks rows and y walks columns, so a piece is built with column y as
-					// its X and row x as its Y.
-					for (int x = 0; x < m_gameHeight; x++)
+					for (int row = 0; row < m_gameHeight; row++)
 					{
-						for (int y = 0; y < m_gameWidth; y++)
+						for (int column = 0; column < m_gameWidth; column++)
 						{
-							int cell = x * m_gameWidth + y;
+							int cell = row * m_gameWidth + column;
 
-							m_positions[cell] = s_boardStart + new Vector2(m_cellWidth * y, m_cellHeight * x);
-							PaintingObject figure = new PaintingObject(this, controller.CreateSprite("painting_picture", m_positions[cell]), y, x, y, x);
+							m_positions[cell] = s_boardStart + new Vector2(m_cellWidth * column, m_cellHeight * row);
+							PaintingObject figure = new PaintingObject(this, controller.CreateSprite("painting_picture", m_positions[cell]), column, row, column, row);
 							figure.Sprite.Frame = cell;
 							AddChild(figure);
 							m_cells[cell] = figure;

@@ -10,7 +10,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 	/// </summary>
 	public class ShoeBox : BaseMiniGame
 	{
-		private static readonly int s_shuffleSpeed = 1;
+		private static readonly int s_moveSpeed = 1;
 
 		private static readonly float s_figureWidth = 336;
 		private static readonly float s_figureHeight = 344;
@@ -214,7 +214,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			{
 				// The MoveTo target and the new Index both come from the next entry in the cycle.
 				int index = s_paths[path][(i + 1) % s_paths[path].Length];
-				tiles[i].MoveTo(index, animate ? s_shuffleSpeed : 0, null);
+				tiles[i].MoveTo(index, animate ? s_moveSpeed : 0, null);
 				tiles[i].Index = index;
 			}
 		}

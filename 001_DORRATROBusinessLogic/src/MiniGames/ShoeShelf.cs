@@ -163,8 +163,8 @@ namespace DORRATRO.BusinessLogic.MiniGames {
                 // Once open, shoe i starts in cell 5 - i and its target is also 5 - i, so the two
                 // agree.
                 int index = opened[i];
-                int index2 = reverse.IndexOf(i);
-                this.m_shoes[index] = new ShoeObject(this, ((GameController)this.Controller).CreateSprite("shoe_" + (i + 1), s_positions[index]), i, index2, index, s_weights[i]);
+                int targetIndex = reverse.IndexOf(i);
+                this.m_shoes[index] = new ShoeObject(this, ((GameController)this.Controller).CreateSprite("shoe_" + (i + 1), s_positions[index]), i, targetIndex, index, s_weights[i]);
                 this.m_shoes[index].Sprite.PivotShift = new Vector2(0.52f, 0.66f);
 
                 this.AddChild(this.m_shoes[index]);
@@ -316,7 +316,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
         /// two swap cells, so the tapped cell always receives the shoe with this id. If no hidden
         /// shoe is hit, nothing is placed, but the sound still plays.
         /// </summary>
-        private void PutShoe(float x, float y, int id, string value, string item) {
+        private void PutShoe(float x, float y, int id, string dataKey, string item) {
             for (int i = 0; i < this.m_shoes.Length; i++) {
                 ShoeObject shoe = this.m_shoes[i];
                 if (!shoe.Visible && shoe.Sprite.HitTest(x, y)) {
@@ -339,7 +339,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
                             }
                         }
                     }
-                    this.Player.Data[value] = true;
+                    this.Player.Data[dataKey] = true;
                     shoe.Visible = true;
                     this.UpdateWeights(true);
                     this.Player.RemoveItem(item);
@@ -375,23 +375,23 @@ namespace DORRATRO.BusinessLogic.MiniGames {
         /// row at the value it showed while its shoe was lifted.
         /// </summary>
         private void UpdateWeights(bool animate) {
-            bool check = false;
+            bool changed = false;
             for (int i = 0; i < this.m_circles.Length; i++) {
-                ShoeObject right = null;
                 ShoeObject left = null;
+                ShoeObject right = null;
 
                 if (this.m_shoes[i * 2] != this.m_drag && this.m_shoes[i * 2].Visible)
-                    right = this.m_shoes[i * 2];
+                    left = this.m_shoes[i * 2];
                 if (this.m_shoes[i * 2 + 1] != this.m_drag && this.m_shoes[i * 2 + 1].Visible)
-                    left = this.m_shoes[i * 2 + 1];
+                    right = this.m_shoes[i * 2 + 1];
 
                 // Example: offset 15, cell 0 holding 90 and cell 1 holding 75 give 15 - 90 + 75 =
                 // 0.
-                float w = this.m_initialWeights[i] - (right != null ? right.Weight : 0) + (left != null ? left.Weight : 0);
+                float w = this.m_initialWeights[i] - (left != null ? left.Weight : 0) + (right != null ? right.Weight : 0);
 
                 if (w != this.m_circles[i][0].Rotation) {
-                    check = true;
-                    this.AnimateShelves(i, left, right);
+                    changed = true;
+                    this.AnimateShelves(i, right, left);
                 }
 
                 for (int j = 0; j < this.m_circles[i].Length; j++) {
@@ -404,7 +404,7 @@ namespace DORRATRO.BusinessLogic.MiniGames {
 
             this.CheckCompleted();
 
-            if (check && animate)
+            if (changed && animate)
                 GameSound.PlaySound("rotate_shoes");
         }
 
@@ -413,12 +413,12 @@ namespace DORRATRO.BusinessLogic.MiniGames {
         /// argument is the shoe in cell 2r + 1 and the third is the shoe in cell 2r.
         /// </summary>
         private void AnimateShelves(int row, ShoeObject right, ShoeObject left) {
-            float m = (this.m_shelves[row * 2].Position.Y + this.m_shelves[row * 2 + 1].Position.Y) / 2;
+            float middleY = (this.m_shelves[row * 2].Position.Y + this.m_shelves[row * 2 + 1].Position.Y) / 2;
 
             // The largest gap, 90 against 15, gives 5 * 75 / 90, about 4.17 units of offset.
             float diff = 5 * ((right != null ? right.Weight : 0) - (left != null ? left.Weight : 0)) / 90;
-            this.m_shelves[row * 2].Move(new Vector2(this.m_shelves[row * 2].Position.X, m - diff), 100, null);
-            this.m_shelves[row * 2 + 1].Move(new Vector2(this.m_shelves[row * 2 + 1].Position.X, m + diff), 100, null);
+            this.m_shelves[row * 2].Move(new Vector2(this.m_shelves[row * 2].Position.X, middleY - diff), 100, null);
+            this.m_shelves[row * 2 + 1].Move(new Vector2(this.m_shelves[row * 2 + 1].Position.X, middleY + diff), 100, null);
 
             if (right != null)
                 right.Move(s_positions[row * 2 + 1] + new Vector2(0, diff), 100, null);

@@ -101,9 +101,9 @@ namespace DORRATRO.BusinessLogic.MiniGames
                         for (int x = 0; x < s_gameWidth; ++x)
                         {
                             int index = y * s_gameWidth + x;
-                            bool zone = Utils.GetChance(0.5f);
-                            float startX = (zone ? s_zone1Start.X : s_zone2Start.X) + Utils.GetRandomFloat(0, zone ? s_zone1Size.X : s_zone2Size.X);
-                            float startY = (zone ? s_zone1Start.Y : s_zone2Start.Y) + Utils.GetRandomFloat(0, zone ? s_zone1Size.Y : s_zone2Size.Y);
+                            bool inZone1 = Utils.GetChance(0.5f);
+                            float startX = (inZone1 ? s_zone1Start.X : s_zone2Start.X) + Utils.GetRandomFloat(0, inZone1 ? s_zone1Size.X : s_zone2Size.X);
+                            float startY = (inZone1 ? s_zone1Start.Y : s_zone2Start.Y) + Utils.GetRandomFloat(0, inZone1 ? s_zone1Size.Y : s_zone2Size.Y);
                             // Sprite names are 1-based and zero-padded below 10: index 0 gives
                             // "puzzle_01", index 53 gives "puzzle_54".
                             var puzzle = new PuzzleObject(this, controller.CreateSprite("puzzle_" + (index < 9 ? "0" + (index + 1) : "" + (index + 1)), new Vector2(startX, startY)), x, y);
@@ -290,18 +290,18 @@ namespace DORRATRO.BusinessLogic.MiniGames
             {
                 if (y >= s_boardStart.Y)
                 {
-					var tx = (int)((x - s_boardStart.X) / s_cellWidth);
-					var ty = (int)((y - s_boardStart.Y) / s_cellHeight);
-                    if (tx < s_gameWidth && ty < s_gameHeight)
+					var column = (int)((x - s_boardStart.X) / s_cellWidth);
+					var row = (int)((y - s_boardStart.Y) / s_cellHeight);
+                    if (column < s_gameWidth && row < s_gameHeight)
                     {
-						int elem = tx + ty * s_gameWidth;
+						int cell = column + row * s_gameWidth;
                         // An interior cell with no placed neighbour on any side counts as a free
                         // drop, so tiles can only be fixed next to placed ones, or along the
                         // border.
-                        if (tx != 0 && ty != 0 && tx != s_gameWidth - 1 && ty != s_gameHeight - 1
-                            && !m_cells[elem - 1].Put && !m_cells[elem + 1].Put && !m_cells[elem - s_gameWidth].Put && !m_cells[elem + s_gameWidth].Put)
+                        if (column != 0 && row != 0 && column != s_gameWidth - 1 && row != s_gameHeight - 1
+                            && !m_cells[cell - 1].Put && !m_cells[cell + 1].Put && !m_cells[cell - s_gameWidth].Put && !m_cells[cell + s_gameWidth].Put)
                             return -2;
-                        return elem;
+                        return cell;
                     }
                 }
             }
