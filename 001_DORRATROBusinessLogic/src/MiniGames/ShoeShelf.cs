@@ -153,10 +153,10 @@ namespace DORRATRO.BusinessLogic.MiniGames {
             // flag exists, the insert position is always 0, which makes both lists [5,4,3,2,1,0].
             // That keeps the layout and the targets reproducible after a reload.
             for (int i = 0; i < this.m_shoes.Length; i++) {
-                int index = this.Player.Data.ContainsKey("shoe_shelf_open") ? 0 : Utils.GetRandomInt(0, i + 1);
-                int index2 = this.Player.Data.ContainsKey("shoe_shelf_open") ? 0 : Utils.GetRandomInt(0, i + 1);
-                opened.Insert(index2, i);
-                reverse.Insert(index, i);
+                int targetSlot = this.Player.Data.ContainsKey("shoe_shelf_open") ? 0 : Utils.GetRandomInt(0, i + 1);
+                int startSlot = this.Player.Data.ContainsKey("shoe_shelf_open") ? 0 : Utils.GetRandomInt(0, i + 1);
+                opened.Insert(startSlot, i);
+                reverse.Insert(targetSlot, i);
             }
             for (int i = 0; i < this.m_shoes.Length; i++) {
                 // "opened" gives each shoe's starting cell and "reverse" gives the solved layout.
